@@ -1,0 +1,56 @@
+using Collaboration.BelteVio.Requests;
+using System.IO;
+using Unibase.Dependency;
+using Unibase.Platform.Data;
+using Unibase.Platform.Files.Enums;
+using Unibase.Platform.Files.Infos;
+using Unibase.Platform.Files.Providers;
+using Unibase.Platform.Files.Resources;
+using Unibase.Platform.Keys;
+using File = Unibase.Platform.Files.Infos.File;
+
+namespace Collaboration.BelteVio.Providers
+{
+    internal class GoogleCloudFileProvider : IFileProvider
+    {
+        public string AssemblyName
+        {
+            get
+            {
+                return GetType().AssemblyQualifiedName;
+            }
+        }
+
+        public string ProviderName => "Google";
+
+        public string Description => "File Provider for Google Cloud";
+
+        public UniqueKey UniqueId
+        {
+            get
+            {
+                return FilesProviders.GoogleCloud;
+            }
+        }
+
+        public Stream DownloadFile(string data)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public string GetFile(Stream stream, FileType filetype, string filepath)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public Stream GetStream(string data)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public ActionResponse<File> SaveFile(ActionRequest request, Unibase.Platform.Files.Requests.File obj)
+        {
+            return null;
+        }
+    }
+}
