@@ -1227,7 +1227,7 @@ namespace Collaboration.BelteVio.Managers
                     fileReq.Priority = priority;
                     fileReq.FileTitle = incomingfilename;
 
-                    ActionResponse<Files.Infos.File> file_response = Save(request, fileReq);
+                    ActionResponse<Files.Infos.File> save_response = Save(request, fileReq);
                     if (tran.StartedLocal)
                         request.CommitTransaction();
                     if (isNewFile)
