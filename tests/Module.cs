@@ -51,7 +51,10 @@ namespace BelteVio.Tests
             {
                 var sheet = workbook.CreateSheet("Sheet" + (s + 1));
                 for (int r = 0; r < sheets[s].Length; r++)
-                    for (int c = 0; c < sheets[s][r].Length; c++) sheet.CreateRow(r).CreateCell(c).SetCellValue(sheets[s][r][c]);
+                {
+                    var row = sheet.CreateRow(r);
+                    for (int c = 0; c < sheets[s][r].Length; c++) row.CreateCell(c).SetCellValue(sheets[s][r][c]);
+                }
             }
             var stream = new MemoryStream();
             workbook.Write(stream, true);

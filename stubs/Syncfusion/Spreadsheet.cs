@@ -28,7 +28,7 @@ namespace Syncfusion.EJ2.Spreadsheet
 
     public class Sheet
     {
-        public string Name { get; set; }
+        public string Name { get; set; } = string.Empty;
         public List<Row> Rows { get; set; } = new List<Row>();
         public List<Column> Columns { get; set; } = new List<Column>();
         public List<ConditionalFormat> ConditionalFormats { get; set; }

@@ -104,6 +104,7 @@ namespace Collaboration.BelteVio.Providers
                             folderId = FileManager.GetFolder(SelectReq, filepath).Result.FolderId;
                             Console.WriteLine("Already Folder Exits With Same Name");
                         }
+                        filepath = filepath + "/";
                     }
                         else
                         {

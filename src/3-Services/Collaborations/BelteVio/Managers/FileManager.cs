@@ -1061,7 +1061,7 @@ namespace Collaboration.BelteVio.Managers
             var fileresponse = GetFile(srequest, Id);
             var VersionId = fileresponse.Result.versionfileid;
 
-             var response = VersionInfo(srequest, VersionId);
+             var response = VersionInfo(new SelectRequest(srequest.Transaction) { Identity = srequest.Identity }, VersionId);
 
             List<Syncfusion.EJ2.Spreadsheet.Cell> DocumentChanges = new List<Syncfusion.EJ2.Spreadsheet.Cell>();
 
@@ -1808,13 +1808,13 @@ namespace Collaboration.BelteVio.Managers
             SpreadSheet spreadSheet = new SpreadSheet()
             { 
                 FileID = response.Result.DocumentFileId,
-                SaveTypeID=1
+                SaveTypeID=4
             };
             ActionResponse<string> excelres = DownloadSpreadSheet(request, spreadSheet);
 
             return new ActionResponse<string>
             {
-                Result = "url of ODS file"
+                Result = excelres.Result
             };
         }
 

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Collaboration.BelteVio.Helpers;
+using Collaboration.BelteVio.Requests;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BelteVio.Tests
+{
+    public class PlatformTests
+    {
+        private static JObject Json(long id) => JObject.Parse(Module.Files.GetJsonData(Module.Select(), id).Result);
+
+        private static void AutoSave(SpreadSheetAutoSave change)
+            => Module.Files.SaveSpreadSheet(Module.Action(), change);
+
+        [Fact]
+        public void UploadStoresFileRecordAndJson()
+        {
+            string name = Module.Unique("sales");
+            var sheet = Module.Upload(name, "xlsx", Module.Xlsx(new[] { new[] { "Item", "Total" } }));
+            var word = Module.Upload(Module.Unique("memo"), "docx", Module.Docx("Hello team"));
+            var file = Module.Files.GetFile(Module.Select(), sheet.SourceFileId).Result;
+
+            Assert.Equal("tenants/tenants_1/BelteVio/1/" + name + ".xlsx", file.FilePath);
+            Assert.True(File.Exists(file.FilePath));
+            Assert.True(file.FileSize > 0);
+            Assert.Equal("KB", file.SizeUnit);
+            Assert.Equal(40, file.FileUrl.Length);
+            Assert.Equal("Excel", file.DocumentGroup);
+            Assert.StartsWith("data:image/*;base64,", file.Thumbnail);
+            Assert.Equal("Total", (string)JObject.Parse(Module.Platform.Decompress(File.ReadAllText(sheet.TxtFilePath)))["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][1]["Value"]);
+            Assert.Equal("Word", word.DocumentGroup);
+            Assert.Contains("Hello team", Module.Platform.Decompress(File.ReadAllText(word.TxtFilePath)));
+        }
+
+        [Fact]
+        public void UploadIntoANamedFolderMakesTheFolder()
+        {
+            string folder = Module.Unique("Invoices");
+            var document = Module.Upload(Module.Unique("march"), "xlsx", Module.Xlsx(new[] { new[] { "1" } }), folder);
+            var file = Module.Files.GetFile(Module.Select(), document.SourceFileId).Result;
+            var record = Module.Files.GetFolder(Module.Select(), file.FolderId).Result;
+
+            Assert.Equal(folder, record.FolderName);
+            Assert.Equal("tenants/tenants_1/BelteVio/1/" + folder, record.FolderPath);
+            Assert.Equal(Path.Combine(record.FolderPath, file.FileName + ".xlsx"), file.FilePath);
+            Assert.True(File.Exists(file.FilePath));
+        }
+
+        [Fact]
+        public void FileLookupsFindTheUploadedFile()
+        {
+            var document = Module.Upload(Module.Unique("plan"), "xlsx", Module.Xlsx(new[] { new[] { "x" } }));
+            long id = document.SourceFileId;
+            var file = Module.Files.GetFile(Module.Select(), id).Result;
+
+            Assert.Equal("Excel", Module.Files.GetFileByUrl(Module.Select(), file.FileUrl).Result.FileType);
+            Assert.Equal("#/open/Excel/" + file.FileUrl, Module.Files.GetLink(Module.Select(), id, "file").Result);
+            var opened = Module.Files.GetDocumentFile(Module.Select(), file.FileUrl).Result;
+            Assert.Equal(id, opened.FileId);
+            Assert.Equal(Path.Combine(Directory.GetCurrentDirectory(), file.FilePath), opened.FilePath);
+            Assert.True(opened.NewUpload);
+        }
+
+        [Fact]
+        public void JsonDataIsReadFromTheFileAndFromItsText()
+        {
+            var document = Module.Upload(Module.Unique("stock"), "xlsx", Module.Xlsx(new[] { new[] { "Bolts", "7" } }));
+            string json = Module.Files.ToJsonData(Module.Select(), document.SourceFileId).Result;
+            Assert.Equal("7", (string)JObject.Parse(json)["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][1]["Value"]);
+            Assert.Equal(JObject.Parse(json).ToString(), Json(document.SourceFileId).ToString());
+        }
+
+        [Fact]
+        public void AutoSaveCreatesASpreadsheetAndKeepsEachChange()
+        {
+            var created = Module.Files.SaveSpreadSheet(Module.Action(), new SpreadSheetAutoSave()).Result;
+            long id = created.SourceFileId;
+            Assert.Equal("Untitled Spreadsheet", Module.Files.GetFile(Module.Select(), id).Result.FileTitle);
+
+            AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "cell", ChangedValues = new List<SpreadSheetChangedValue> { new SpreadSheetChangedValue { Row = 2, Cell = 1, CellInfo = "{\"Value\":\"42\"}" } } });
+            Assert.Equal("42", (string)Json(id)["Workbook"]["Sheets"][0]["Rows"][2]["Cells"][1]["Value"]);
+
+            AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "renamesheet", SheetName = "Budget" });
+            AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "insertsheet", SheetIndex = 1, Sheet = "{\"Name\":\"Extra\"}" });
+            AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "rowResize", resizeIndex = 5, Height = 40, CustomHeight = true });
+            var sheets = Json(id)["Workbook"]["Sheets"];
+            Assert.Equal(new[] { "Budget", "Extra" }, sheets.Select(s => (string)s["Name"]));
+            Assert.Equal(40, (int)sheets[0]["Rows"][5]["Height"]);
+            Assert.True((bool)sheets[0]["Rows"][5]["CustomHeight"]);
+
+            var version = Module.Files.GetVersionDetails(Module.Select(), id).Result;
+            Assert.False(version.NewUpload);
+            Assert.Equal("Ann", version.LastUpdatedByName);
+        }
+
+        [Fact]
+        public void InsertedSheetIsNamedAsACopy()
+        {
+            var document = Module.Upload(Module.Unique("copies"), "xlsx", Module.Xlsx(new[] { new[] { "a" } }));
+            var sheet = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>("{\"Name\":\"Sheet1\",\"Rows\":[]}");
+            Module.Files.InsertSheetToExistingSheet(Module.Action(), document.SourceFileId, sheet);
+            Module.Files.InsertSheetToExistingSheet(Module.Action(), document.SourceFileId, sheet);
+            Assert.Equal(new[] { "Sheet1", "Copy of Sheet1", "Copy of Sheet1(1)" }, Json(document.SourceFileId)["Workbook"]["Sheets"].Select(s => (string)s["Name"]));
+        }
+
+        [Fact]
+        public void SpreadsheetsAreCreatedReplacedInsertedAndCopied()
+        {
+            var files = Module.Files;
+            var original = Module.Upload(Module.Unique("base"), "xlsx", Module.Xlsx(new[] { new[] { "old" } }));
+            long id = original.SourceFileId;
+
+            string url = files.CreateNewSpreadSheet(Module.Action(), new SpreadSheet { FileID = id, FileName = Module.Unique("fresh"), FileType = "xlsx", FileData = Module.Xlsx(new[] { new[] { "new" } }) }).Result;
+            Assert.Equal("new", (string)Json(files.GetFileByUrl(Module.Select(), url).Result.FileId)["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][0]["Value"]);
+
+            Assert.Contains("\"replaced\"", files.ReplaceSpreadSheet(Module.Action(), new SpreadSheet { FileID = id, FileData = Module.Xlsx(new[] { new[] { "replaced" } }) }).Result);
+            Assert.Equal("replaced", (string)Json(id)["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][0]["Value"]);
+
+            Assert.Contains("\"inserted\"", files.InsertNewSpreadSheet(Module.Action(), new SpreadSheet { FileName = "extra", FileType = "xlsx", FileData = Module.Xlsx(new[] { new[] { "inserted" } }) }).Result);
+
+            long copy = files.CopySpreadsheet(Module.Action(), new SpreadSheet { FileID = id, FileName = Module.Unique("copy") }).Result;
+            Assert.Equal("old", (string)Json(copy)["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][0]["Value"]);
+
+            string copyUrl = files.CopyFIle(Module.Action(), new SpreadSheet { FileID = id, FileTitle = Module.Unique("duplicate") }).Result;
+            Assert.Equal("replaced", (string)Json(files.GetFileByUrl(Module.Select(), copyUrl).Result.FileId)["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][0]["Value"]);
+
+            files.RestoreJsonDataToFileData(Module.Action(), id);
+            Assert.Contains("\"replaced\"", SheetHelper.ToJson(original.DocumentFilePath));
+        }
+
+        [Fact]
+        public void DownloadFolderZipsItsFiles()
+        {
+            string folder = Module.Unique("Zip");
+            var document = Module.Upload("inside", "docx", Module.Docx("zipped"), folder);
+            var record = Module.Files.GetFolder(Module.Select(), Module.Files.GetFile(Module.Select(), document.SourceFileId).Result.FolderId).Result;
+            var zip = (Unibase.Helpers.FileHelper.Infos.File)Module.Files.DownloadFolder(Module.Action(), record.FolderId).Result;
+            Assert.Equal(folder, zip.FileName);
+            using var archive = new ZipArchive(new MemoryStream(Convert.FromBase64String(zip.FileData)));
+            Assert.Contains(archive.Entries, e => e.FullName == "inside.docx");
+        }
+    }
+}
