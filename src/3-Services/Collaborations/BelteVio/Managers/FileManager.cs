@@ -744,6 +744,7 @@ namespace Collaboration.BelteVio.Managers
                         if (req.ShareUserId != 0)
                         {
                             entity = _repository.Get<ShareUsersEntity>(selectreq, req.ShareUserId);
+                            selectRes = GetShareUser(selectreq, req.ShareUserId);
 
                         }
                         if (selectRes.Result == null)
@@ -814,6 +815,7 @@ namespace Collaboration.BelteVio.Managers
                         var zipname = folder.FolderName + DateTime.Now.ToString("ddMMyyyy-HHmmssfffff") + ".zip";
                         var path = "tenants/tenants_" + request.Identity.TenantId + " / BelteVio / " + srequest.Identity.UserId + "/Zipfiles/" + zipname;
                         var filepath = Path.Combine(Directory.GetCurrentDirectory(), path);
+                        Directory.CreateDirectory(Path.GetDirectoryName(filepath));
                         if (!File.Exists(filepath))
                         {
                             ZipFile.CreateFromDirectory(sourceDirectoryName, filepath);
