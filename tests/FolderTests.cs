@@ -79,6 +79,15 @@ namespace BelteVio.Tests
             Assert.Equal(title, renamed.Title);
         }
 
+        [Fact]
+        public void ReplaceFileTitleRenamesAFileAndItsDocument()
+        {
+            var document = Module.Upload(Module.Unique("draft"), "xlsx", Module.Xlsx(new[] { new[] { "a" } }));
+            Module.Files.RenameFileTitle(Module.Action(), new Rename { Id = document.SourceFileId, Title = "Final plan", Type = "File" });
+            Assert.Equal("Final plan", Module.Files.GetFile(Module.Select(), document.SourceFileId).Result.FileTitle);
+            Assert.Equal("Final plan", Module.Platform.GetDocumentFile(Module.Select(), document.DocumentFileId).Result.FileTitle);
+        }
+
         [Theory]
         [InlineData(512, "512", "bytes")]
         [InlineData(1536, "1.5", "KB")]

@@ -34,6 +34,9 @@ namespace BelteVio.Tests
             Assert.StartsWith("data:image/*;base64,", file.Thumbnail);
             Assert.Equal("Total", (string)JObject.Parse(Module.Platform.Decompress(File.ReadAllText(sheet.TxtFilePath)))["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][1]["Value"]);
             Assert.Equal("Word", word.DocumentGroup);
+            var provider = Unibase.Dependency.DependencyConfig.Resolve<Unibase.Platform.Files.Providers.IFileProvider>("BelteVioFileProvider");
+            Assert.Contains("\"Total\"", provider.GetFile(null, Unibase.Platform.Files.Enums.FileType.Spreadsheet, file.FilePath));
+            Assert.Contains("Hello team", provider.GetFile(null, Unibase.Platform.Files.Enums.FileType.Document, word.DocumentFilePath));
             Assert.Contains("Hello team", Module.Platform.Decompress(File.ReadAllText(word.TxtFilePath)));
         }
 
@@ -85,17 +88,44 @@ namespace BelteVio.Tests
             AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "cell", ChangedValues = new List<SpreadSheetChangedValue> { new SpreadSheetChangedValue { Row = 2, Cell = 1, CellInfo = "{\"Value\":\"42\"}" } } });
             Assert.Equal("42", (string)Json(id)["Workbook"]["Sheets"][0]["Rows"][2]["Cells"][1]["Value"]);
 
-            AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "renamesheet", SheetName = "Budget" });
-            AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "insertsheet", SheetIndex = 1, Sheet = "{\"Name\":\"Extra\"}" });
-            AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "rowResize", resizeIndex = 5, Height = 40, CustomHeight = true });
-            var sheets = Json(id)["Workbook"]["Sheets"];
-            Assert.Equal(new[] { "Budget", "Extra" }, sheets.Select(s => (string)s["Name"]));
-            Assert.Equal(40, (int)sheets[0]["Rows"][5]["Height"]);
-            Assert.True((bool)sheets[0]["Rows"][5]["CustomHeight"]);
 
             var version = Module.Files.GetVersionDetails(Module.Select(), id).Result;
             Assert.False(version.NewUpload);
             Assert.Equal("Ann", version.LastUpdatedByName);
+        }
+
+        [Theory]
+        [InlineData("{'AutoSaveType':'row','Indexes':[0],'RowInfo':{'Cells':[{'Value':'r'}]}}", "Sheets[0].Rows[0].Cells[0].Value", "r")]
+        [InlineData("{'AutoSaveType':'rows','ModelType':'row','ChangedValues':[{'Rows':[{'Cells':[{'Value':'x'}]}]}]}", "Sheets[0].Rows[0].Cells[0].Value", "x")]
+        [InlineData("{'AutoSaveType':'conditionalFormat','ChangedValues':[{'ConditionalFormat':[{'range':'A1:A2'}]}]}", "Sheets[0].ConditionalFormats[0].range", "A1:A2")]
+        [InlineData("{'AutoSaveType':'replaceAll','replacedIndexes':[[1,1]],'replacedValue':'z'}", "Sheets[0].Rows[1].Cells[1].Value", "z")]
+        [InlineData("{'AutoSaveType':'sheets','Sheets':[{'Name':'Only'}]}", "Sheets[0].Name", "Only")]
+        [InlineData("{'AutoSaveType':'workbook','workbook':{'Sheets':[{'Name':'W'}]}}", "Sheets[0].Name", "W")]
+        [InlineData("{'AutoSaveType':'insertsheet','SheetIndex':1,'Sheet':{'Name':'Extra'}}", "Sheets[1].Name", "Extra")]
+        [InlineData("{'AutoSaveType':'renamesheet','SheetIndex':1,'SheetName':'Budget'}", "Sheets[1].Name", "Budget")]
+        [InlineData("{'AutoSaveType':'removesheet','SheetIndex':0}", "Sheets[0].Name", "Sheet2")]
+        [InlineData("{'AutoSaveType':'headers','ShowHeader':false}", "Sheets[0].ShowHeaders", "False")]
+        [InlineData("{'AutoSaveType':'gridlines','ShowGridlines':false}", "Sheets[0].ShowGridLines", "False")]
+        [InlineData("{'AutoSaveType':'freezepanes','FreezeRow':2,'FreezeColumn':1}", "Sheets[0].FrozenRows", "2")]
+        [InlineData("{'AutoSaveType':'colResize','resizeIndex':3,'Column':{'Width':120}}", "Sheets[0].Columns[3].Width", "120")]
+        [InlineData("{'AutoSaveType':'rowResize','resizeIndex':5,'Height':40,'CustomHeight':true}", "Sheets[0].Rows[5].Height", "40")]
+        [InlineData("{'AutoSaveType':'newwbsheets','Sheet':{'Name':'New'}}", "Sheets[-1:].Name", "New")]
+        public void AutoSaveKeepsEachChangeKind(string change, string path, string expected)
+        {
+            long id = Module.Upload(Module.Unique("kinds"), "xlsx", Module.Xlsx(new[] { new[] { "a", "b" }, new[] { "c", "d" } }, new[] { new[] { "e" } })).SourceFileId;
+            var request = Newtonsoft.Json.JsonConvert.DeserializeObject<SpreadSheetAutoSave>(change);
+            request.FileID = id;
+            AutoSave(request);
+            Assert.Equal(expected, (string)Json(id)["Workbook"].SelectToken(path));
+        }
+
+        [Fact]
+        public void FailedAutoSaveLeavesNothingQueued()
+        {
+            Assert.ThrowsAny<Exception>(() => AutoSave(new SpreadSheetAutoSave { FileID = 987654321, AutoSaveType = "renamesheet", SheetName = "Lost" }));
+            long id = Module.Upload(Module.Unique("after"), "xlsx", Module.Xlsx(new[] { new[] { "a" } })).SourceFileId;
+            AutoSave(new SpreadSheetAutoSave { FileID = id, AutoSaveType = "headers", ShowHeader = false });
+            Assert.Equal("Sheet1", (string)Json(id)["Workbook"]["Sheets"][0]["Name"]);
         }
 
         [Fact]
