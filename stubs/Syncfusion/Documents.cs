@@ -13,7 +13,7 @@ using NPOI.XWPF.UserModel;
 
 namespace Syncfusion.OfficeChart
 {
-    public enum ExportImageFormat { Png, Jpeg }
+    public enum ExportImageFormat { Jpeg }
 }
 
 namespace Syncfusion.EJ2.DocumentEditor
@@ -36,7 +36,7 @@ namespace Syncfusion.EJ2.DocumentEditor
 
 namespace Syncfusion.DocIO
 {
-    public enum FormatType { Automatic, Docx, Txt }
+    public enum FormatType { Automatic }
 
     internal static class WordText
     {
@@ -79,7 +79,7 @@ namespace Syncfusion.DocIO.DLS
             var copy = new MemoryStream();
             stream.CopyTo(copy);
             byte[] bytes = copy.ToArray();
-            bool docx = type == FormatType.Docx || (type == FormatType.Automatic && bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K');
+            bool docx = bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K';
             Paragraphs = WordText.Read(new MemoryStream(bytes), docx, !docx);
         }
 

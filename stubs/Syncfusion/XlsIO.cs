@@ -16,11 +16,11 @@ namespace Syncfusion.XlsIORenderer
 
 namespace Syncfusion.XlsIO
 {
-    public enum ExcelVersion { Excel97to2003, Excel2007, Excel2010, Excel2013, Excel2016 }
+    public enum ExcelVersion { Excel2013 }
 
     public enum ExcelOpenType { Automatic }
 
-    public enum ExcelSaveType { SaveAsXLS, SaveAsTemplate }
+    public enum ExcelSaveType { SaveAsXLS }
 
     public interface IApplication
     {

@@ -12,7 +12,7 @@ using Unibase.Data.Sql;
 
 namespace Unibase.Data.Enums
 {
-    public enum SortOrder { Ascending, Descending, Asc = Ascending, Desc = Descending }
+    public enum SortOrder { Ascending, Asc = Ascending }
 }
 
 namespace Unibase.Data.Sorting
@@ -211,7 +211,6 @@ namespace Unibase.Platform.Data
     public class SelectResponse<T>
     {
         public T Result { get; set; }
-        public ResponseStatus Status { get; set; }
     }
 
     public class ActionResponse

@@ -66,7 +66,6 @@ namespace Unibase.Platform.Apps.Managers
     public class InstalledApp
     {
         public long InstalledAppId { get; set; }
-        public string Name { get; set; }
     }
 
     public interface IAppManager
@@ -88,7 +87,7 @@ namespace Unibase.Platform.Apps.Managers
             lock (Installed)
                 return new SelectResponse<InstalledApp>
                 {
-                    Result = Installed.TryGetValue(name, out long id) ? new InstalledApp { InstalledAppId = id, Name = name } : null
+                    Result = Installed.TryGetValue(name, out long id) ? new InstalledApp { InstalledAppId = id } : null
                 };
         }
     }
@@ -98,7 +97,6 @@ namespace Unibase.Platform.Membership.Managers
 {
     public class User
     {
-        public long UserId { get; set; }
         public string UserName { get; set; }
     }
 
@@ -113,7 +111,7 @@ namespace Unibase.Platform.Membership.Managers
         public SelectResponse<User> GetUser(SelectRequest request, long userId)
             => new SelectResponse<User>
             {
-                Result = request.Identity?.UserId == userId ? new User { UserId = userId, UserName = request.Identity.Name } : null
+                Result = request.Identity?.UserId == userId ? new User { UserName = request.Identity.Name } : null
             };
     }
 }
