@@ -201,7 +201,7 @@ namespace Unibase.Platform.Data
             return new TransactionScope(this, true);
         }
 
-        public void CommitTransaction() { if (Transaction != null) Transaction.Snapshot = DataStore.Snapshot(); }
+        public void CommitTransaction() { Transaction = null; }
 
         public void RollbackTransaction() { if (Transaction != null) DataStore.Restore(Transaction.Snapshot); }
     }
