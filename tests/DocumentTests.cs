@@ -7,6 +7,7 @@ using Collaboration.BelteVio.Managers;
 using Collaboration.BelteVio.Requests;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
+using NPOI.OpenXml4Net.OPC;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.XWPF.UserModel;
@@ -65,15 +66,15 @@ namespace BelteVio.Tests
         [Fact]
         public void WordIsEditedThroughItsJson()
         {
-            var document = Module.Upload(Module.Unique("letter"), "Docx", Module.Docx("Dear team,", "See you soon"));
+            var document = Module.Upload(Module.Unique("letter"), "docx", Module.Docx(Enumerable.Range(0, 200).Select(i => "Dear team, item " + i + " of the minutes: " + Guid.NewGuid()).Append("See you soon").ToArray()));
             long id = document.SourceFileId;
             var json = JObject.Parse(Module.Files.ToJsonData(Module.Select(), id).Result);
-            Assert.Equal("See you soon", (string)json["Paragraphs"][1]);
+            Assert.Equal("See you soon", (string)json["Paragraphs"][200]);
 
-            json["Paragraphs"][1] = "Bye";
+            json["Paragraphs"] = new JArray("Dear team,", "Bye");
             Module.Files.SaveWord(Module.Action(), new DocumentExport { FileID = id, Content = json.ToString() });
-            using var stream = File.OpenRead(Module.Files.GetFile(Module.Select(), id).Result.FilePath);
-            Assert.Equal(new[] { "Dear team,", "Bye" }, new XWPFDocument(stream).Paragraphs.Select(p => p.Text));
+            var package = OPCPackage.Open(Module.Files.GetFile(Module.Select(), id).Result.FilePath, PackageAccess.READ);
+            Assert.Equal(new[] { "Dear team,", "Bye" }, new XWPFDocument(package).Paragraphs.Select(p => p.Text));
         }
 
         [Fact]

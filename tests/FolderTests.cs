@@ -59,13 +59,17 @@ namespace BelteVio.Tests
         }
 
         [Fact]
-        public void DeleteMarksFileAndFolderWithStatusTwo()
+        public void DeleteMarksFileAndFolderWithStatusTwoAndUnlistsThem()
         {
-            long folder = NewFolder(Module.Unique("Old")), file = NewFile(Module.Unique("old"));
+            long parent = NewFolder(Module.Unique("Attic"));
+            long folder = NewFolder(Module.Unique("Old"), parent), file = NewFile(Module.Unique("old"));
             Assert.Equal("File Delete Succesfully", Module.Files.DeleteFile(Module.Action(), new FileRequest { FileId = file, FileType = "File" }).Message);
             Assert.Equal("Folder Delete Succesfully", Module.Files.DeleteFile(Module.Action(), new FileRequest { FileId = folder, FileType = "folder" }).Message);
             Assert.Equal(2, Module.Row("collaborationcloud_files", "FileId", file)["statusid"]);
             Assert.Equal(2, Module.Row("collaborationcloud_folders", "FolderId", folder)["statusid"]);
+            Assert.DoesNotContain(Module.Files.GetAll(Module.Select(), 0).Result.Files, f => f.FileId == file);
+            Assert.Empty(Module.Files.GetFolders(Module.Select(), parent).Result);
+            Assert.Equal(folder, Module.Files.GetFolder(Module.Select(), folder).Result.FolderId);
         }
 
         [Fact]

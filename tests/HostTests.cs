@@ -59,7 +59,7 @@ namespace BelteVio.Tests
             Assert.Equal(new object[] { 5L, 6L, 0L }, users.Select(u => u["UserId"]));
             Assert.Equal("guest@example.com", users[2]["EmailAddress"]);
             Assert.All(users, u => Assert.Equal(2L, u["PermissionLevel"]));
-            string mail = Mails().Single(m => m.Contains("Attachment: " + name + ".docx"));
+            string mail = Mails().Single(m => m.Contains("Attachment: " + name + ".Docx"));
             Assert.Contains("To: guest@example.com", mail);
             Assert.Contains("shared by Ann", mail);
             Assert.Equal(mails + 1, Mails().Length);

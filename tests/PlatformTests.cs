@@ -25,7 +25,7 @@ namespace BelteVio.Tests
             var word = Module.Upload(Module.Unique("memo"), "docx", Module.Docx("Hello team"));
             var file = Module.Files.GetFile(Module.Select(), sheet.SourceFileId).Result;
 
-            Assert.Equal("tenants/tenants_1/BelteVio/1/" + name + ".xlsx", file.FilePath);
+            Assert.Equal("tenants/tenants_1/BelteVio/1/" + name + ".Xlsx", file.FilePath);
             Assert.True(File.Exists(file.FilePath));
             Assert.True(file.FileSize > 0);
             Assert.Equal("KB", file.SizeUnit);
@@ -50,7 +50,7 @@ namespace BelteVio.Tests
 
             Assert.Equal(folder, record.FolderName);
             Assert.Equal("tenants/tenants_1/BelteVio/1/" + folder, record.FolderPath);
-            Assert.Equal(Path.Combine(record.FolderPath, file.FileName + ".xlsx"), file.FilePath);
+            Assert.Equal(Path.Combine(record.FolderPath, file.FileName + ".Xlsx"), file.FilePath);
             Assert.True(File.Exists(file.FilePath));
         }
 
@@ -142,7 +142,7 @@ namespace BelteVio.Tests
         public void SpreadsheetsAreCreatedReplacedInsertedAndCopied()
         {
             var files = Module.Files;
-            var original = Module.Upload(Module.Unique("base"), "xlsx", Module.Xlsx(new[] { new[] { "old" } }));
+            var original = Module.Upload(Module.Unique("base"), "xlsx", Module.Xlsx(Enumerable.Range(0, 300).Select(i => new[] { i == 0 ? "old" : "row " + i, "item " + i }).ToArray()));
             long id = original.SourceFileId;
 
             string url = files.CreateNewSpreadSheet(Module.Action(), new SpreadSheet { FileID = id, FileName = Module.Unique("fresh"), FileType = "xlsx", FileData = Module.Xlsx(new[] { new[] { "new" } }) }).Result;
@@ -160,7 +160,10 @@ namespace BelteVio.Tests
             Assert.Equal("replaced", (string)Json(files.GetFileByUrl(Module.Select(), copyUrl).Result.FileId)["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][0]["Value"]);
 
             files.RestoreJsonDataToFileData(Module.Action(), id);
-            Assert.Contains("\"replaced\"", SheetHelper.ToJson(original.DocumentFilePath));
+            var package = NPOI.OpenXml4Net.OPC.OPCPackage.Open(original.DocumentFilePath, NPOI.OpenXml4Net.OPC.PackageAccess.READ);
+            var restored = new NPOI.XSSF.UserModel.XSSFWorkbook(package).GetSheetAt(0);
+            Assert.Equal(0, restored.LastRowNum);
+            Assert.Equal("replaced", restored.GetRow(0).GetCell(0).StringCellValue);
         }
 
         [Fact]
@@ -172,7 +175,7 @@ namespace BelteVio.Tests
             var zip = (Unibase.Helpers.FileHelper.Infos.File)Module.Files.DownloadFolder(Module.Action(), record.FolderId).Result;
             Assert.Equal(folder, zip.FileName);
             using var archive = new ZipArchive(new MemoryStream(Convert.FromBase64String(zip.FileData)));
-            Assert.Contains(archive.Entries, e => e.FullName == "inside.docx");
+            Assert.Contains(archive.Entries, e => e.FullName == "inside.Docx");
         }
     }
 }

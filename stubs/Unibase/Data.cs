@@ -400,15 +400,13 @@ namespace Unibase.Platform.Managers
         protected Repository _nsRepository = new Repository();
 
         protected SelectResponse<T> GetSingle<T>(SelectRequest request) where T : new()
-        {
-            var list = GetList<T>(request).Result;
-            return new SelectResponse<T> { Result = list.FirstOrDefault() };
-        }
+            => new SelectResponse<T> { Result = Read<T>(request.Filter()).FirstOrDefault() };
 
+        /// <summary>The rows that the request's filter finds, less deleted ones (statusid 2).</summary>
         protected SelectResponse<List<T>> GetList<T>(SelectRequest request) where T : new()
-        {
-            var rows = DataStore.Rows(DataStore.TableOf(new T()), request.Filter());
-            return new SelectResponse<List<T>> { Result = rows.Select(r => DataStore.Fill<T>(r)).ToList() };
-        }
+            => new SelectResponse<List<T>> { Result = Read<T>(request.Filter() & !Exp.Eq("statusid", 2)).ToList() };
+
+        private static IEnumerable<T> Read<T>(Exp filter) where T : new()
+            => DataStore.Rows(DataStore.TableOf(new T()), filter).Select(r => DataStore.Fill<T>(r));
     }
 }

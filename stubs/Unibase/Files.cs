@@ -184,6 +184,7 @@ namespace Unibase.Platform.Files.Managers
             var service = DependencyConfig.Resolve<IFileProvider>(provider.ProviderName);
             foreach (var file in files.Where(f => !string.IsNullOrEmpty(f.FileName)))
             {
+                file.FileType = GetDocumentType(Query(request.Identity), file.FileType).Result?.DocumentTypeName ?? file.FileType;
                 Infos.File saved = service.SaveFile(request, file).Result;
                 SaveDocumentFile(request, new Requests.DocumentFile
                 {

@@ -114,7 +114,7 @@ namespace Collaboration.BelteVio.Helpers
             try
             {
                 stream = WordDocument.Save(data.Content, data.SaveTypeId);
-                outputstream = new FileStream(data.FilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                outputstream = new FileStream(data.FilePath, FileMode.Create, FileAccess.ReadWrite);
                 stream.CopyTo(outputstream);
                 outputstream.Close();
                 stream.Close();

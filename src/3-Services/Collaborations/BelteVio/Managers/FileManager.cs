@@ -2119,7 +2119,7 @@ namespace Collaboration.BelteVio.Managers
 
 
                 excelfile = File.Open(excelfilename, FileMode.Open);
-                initialexcelfile = File.Open(folderpath, FileMode.Open);
+                initialexcelfile = File.Open(folderpath, FileMode.Truncate);
 
                 excelfile.CopyTo(initialexcelfile);
                 excelfile.Close();
