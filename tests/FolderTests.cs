@@ -44,9 +44,22 @@ namespace BelteVio.Tests
         {
             long folder = NewFolder(Module.Unique("Starred"));
             Assert.Equal(true, Module.Files.Priority(Module.Action(), new FileRequest { FileId = folder, FileType = "folder" }).Result);
+            Module.Files.RenameFileTitle(Module.Action(), new Rename { Id = folder, Title = Module.Unique("Starred"), Type = "folder" });
             Assert.True(Module.Files.GetFolder(Module.Select(), folder).Result.Priority);
             Assert.Equal(false, Module.Files.Priority(Module.Action(), new FileRequest { FileId = folder, FileType = "folder" }).Result);
             Assert.False(Module.Files.GetFolder(Module.Select(), folder).Result.Priority);
+        }
+
+        [Fact]
+        public void PriorityMarksAFileAndAMoveKeepsItsTypeAndMark()
+        {
+            long folder = NewFolder(Module.Unique("Pinned")), file = NewFile(Module.Unique("pinned"));
+            Assert.Equal(true, Module.Files.Priority(Module.Action(), new FileRequest { FileId = file, FileType = "file" }).Result);
+            Module.Files.Move(Module.Action(), folder, file);
+            var moved = Module.Files.GetFile(Module.Select(), file).Result;
+            Assert.True(moved.Priority);
+            Assert.Equal("xlsx", moved.FileType);
+            Assert.Equal(Unibase.Platform.Data.ResponseStatus.Failure, Module.Files.Priority(Module.Action(), new FileRequest { FileId = file }).Status);
         }
 
         [Fact]
@@ -88,6 +101,7 @@ namespace BelteVio.Tests
         {
             var document = Module.Upload(Module.Unique("draft"), "xlsx", Module.Xlsx(new[] { new[] { "a" } }));
             Module.Files.RenameFileTitle(Module.Action(), new Rename { Id = document.SourceFileId, Title = "Final plan", Type = "File" });
+            Module.Files.Move(Module.Action(), 0, document.SourceFileId);
             Assert.Equal("Final plan", Module.Files.GetFile(Module.Select(), document.SourceFileId).Result.FileTitle);
             Assert.Equal("Final plan", Module.Platform.GetDocumentFile(Module.Select(), document.DocumentFileId).Result.FileTitle);
         }

@@ -27,6 +27,10 @@ namespace BelteVio.Tests
             RequestObj = new { parentid = parentId }
         };
 
+        /// <summary>Saves the folder's row as the platform's form does before it runs the post action.</summary>
+        private static long SavedFolder(string name, long parentId)
+            => Module.Files.SaveFolder(Module.Action(), new Collaboration.BelteVio.Files.Requests.Folder { FolderName = name, ParentId = parentId }).Result.FolderId;
+
         private static string[] Mails() => Directory.Exists("outbox") ? Directory.GetFiles("outbox").Select(File.ReadAllText).ToArray() : new string[0];
 
         private static long ShareOf(long fileId) => (long)DataStore.Rows("collaborationcloud_share", Exp.Eq("FileId", fileId)).Single()["ShareId"];
@@ -38,13 +42,28 @@ namespace BelteVio.Tests
         public void CreateFolderMakesRootAndChildDirectories()
         {
             string root = Module.Unique("Projects"), child = Module.Unique("Alpha");
-            FormAction("CreateFolder", CreateFolderBody(0, root, 0));
-            long rootId = Module.Files.GetFolderbyFoldername(Module.Select(), root).Result.FolderId;
-            FormAction("CreateFolder", CreateFolderBody(0, child, rootId));
+            long rootId = SavedFolder(root, 0);
+            Assert.Equal(ResponseStatus.Success, FormAction("CreateFolder", CreateFolderBody(rootId, root, 0)).Status);
+            FormAction("CreateFolder", CreateFolderBody(SavedFolder(child, rootId), child, rootId));
 
             string rootPath = "tenants/tenants_1/BelteVio/1/" + root;
             Assert.True(Directory.Exists(rootPath));
             Assert.True(Directory.Exists(Path.Combine(rootPath, child)));
+            var saved = Module.Files.GetFolder(Module.Select(), rootId).Result;
+            Assert.Equal(root, saved.FolderName);
+            Assert.Equal(rootPath, saved.FolderPath);
+        }
+
+        [Fact]
+        public void CreateFolderFailsForAFolderItCannotKeep()
+        {
+            string loose = Module.Unique("Loose");
+            Assert.Equal(ResponseStatus.Failure, FormAction("CreateFolder", CreateFolderBody(0, loose, 0)).Status);
+            Assert.Empty(DataStore.Rows("collaborationcloud_folders", Exp.Eq("FolderName", loose)));
+
+            string outside = "../../" + Module.Unique("outside");
+            Assert.Equal(ResponseStatus.Failure, FormAction("CreateFolder", CreateFolderBody(SavedFolder(outside, 0), outside, 0)).Status);
+            Assert.False(Directory.Exists("tenants/tenants_1/BelteVio/1/" + outside));
         }
 
         [Fact]
@@ -118,29 +137,35 @@ namespace BelteVio.Tests
                     var connection = new HubConnectionBuilder().WithUrl(url + "/unidochub").Build();
                     connection.On<JsonElement, string>("connectedUsers", (users, group) => seen.Add($"{name} connected {users.GetArrayLength()} {group}"));
                     connection.On<string>("changedocument", data => seen.Add($"{name} change {data}"));
-                    connection.On<JsonElement, string>("filedisconnect", (users, group) => seen.Add($"{name} disconnect {group}"));
+                    connection.On<JsonElement, string>("filedisconnect", (users, group) => seen.Add($"{name} disconnect {users.GetArrayLength()} {group}"));
                     return connection;
                 }
                 string Next() => seen.TryTake(out string item, TimeSpan.FromSeconds(10)) ? item : "nothing";
 
                 var ann = Client("ann");
                 var bob = Client("bob");
+                var cy = Client("cy");
                 await ann.StartAsync();
                 await bob.StartAsync();
+                await cy.StartAsync();
                 await ann.InvokeAsync("Connect", fileId, "u-ann", "Ann", "Excel");
                 Assert.Equal("ann connected 1 Excel", Next());
                 await bob.InvokeAsync("Connect", fileId, "u-bob", "Bob", "Excel");
                 Assert.Equal(new[] { "ann connected 2 Excel", "bob connected 2 Excel" }, new[] { Next(), Next() }.OrderBy(s => s));
+                await cy.InvokeAsync("Connect", fileId + 1, "u-cy", "Cy", "Word");
+                Assert.Equal("cy connected 1 Word", Next());
 
+                await cy.InvokeAsync("ChangeDoc", fileId, "C3=9");
                 await ann.InvokeAsync("ChangeDoc", fileId, "B2=7");
                 Assert.Equal("bob change B2=7", Next());
                 var online = await ann.InvokeAsync<JsonElement>("GetUserOnlineStatus", "u-bob");
                 Assert.Equal("Bob", online[0].GetProperty("firstName").GetString());
 
                 await bob.StopAsync();
-                Assert.Equal("ann disconnect Excel", Next());
+                Assert.Equal("ann disconnect 1 Excel", Next());
                 Assert.False(seen.TryTake(out _, TimeSpan.FromMilliseconds(300)));
                 await ann.StopAsync();
+                await cy.StopAsync();
             }
             finally
             {

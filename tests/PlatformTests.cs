@@ -41,6 +41,21 @@ namespace BelteVio.Tests
         }
 
         [Fact]
+        public void UploadOutsideTheUsersFolderIsRefused()
+        {
+            string name = Module.Unique("outside"), data = Module.Xlsx(new[] { new[] { "1" } });
+            void Upload(Unibase.Platform.Files.Requests.File file)
+                => Assert.Throws<InvalidOperationException>(() => Module.Platform.SaveFileControlData(Module.Action(), new List<Unibase.Platform.Files.Requests.File> { file }, false, name, 0));
+
+            Upload(new Unibase.Platform.Files.Requests.File { FileName = "a", FileType = "xlsx", FileData = data, FolderName = "../../" + name });
+            Upload(new Unibase.Platform.Files.Requests.File { FileName = "b", FileType = "xlsx", FileData = data, FilePath = name + "/" });
+            Upload(new Unibase.Platform.Files.Requests.File { FileName = "../../" + name, FileType = "xlsx", FileData = data });
+            Assert.False(Directory.Exists("tenants/tenants_1/" + name));
+            Assert.False(Directory.Exists(name));
+            Assert.False(File.Exists("tenants/tenants_1/" + name + ".Xlsx"));
+        }
+
+        [Fact]
         public void UploadIntoANamedFolderMakesTheFolder()
         {
             string folder = Module.Unique("Invoices");
@@ -117,6 +132,15 @@ namespace BelteVio.Tests
             request.FileID = id;
             AutoSave(request);
             Assert.Equal(expected, (string)Json(id)["Workbook"].SelectToken(path));
+        }
+
+        [Fact]
+        public void AutoSavesAtOnceEachKeepTheirChangeInTheirOwnFile()
+        {
+            long[] ids = { Module.Upload(Module.Unique("left"), "xlsx", Module.Xlsx(new[] { new[] { "a" } })).SourceFileId, Module.Upload(Module.Unique("right"), "xlsx", Module.Xlsx(new[] { new[] { "a" } })).SourceFileId };
+            System.Threading.Tasks.Parallel.For(0, 40, i => AutoSave(new SpreadSheetAutoSave { FileID = ids[i % 2], AutoSaveType = "cell", ChangedValues = new List<SpreadSheetChangedValue> { new SpreadSheetChangedValue { Row = 1 + i / 2, Cell = 0, CellInfo = "{\"Value\":\"" + ids[i % 2] + "\"}" } } }));
+            foreach (long id in ids)
+                Assert.Equal(Enumerable.Repeat(id.ToString(), 20), Json(id)["Workbook"]["Sheets"][0]["Rows"].Skip(1).Select(r => (string)r["Cells"][0]["Value"]));
         }
 
         [Fact]

@@ -185,7 +185,9 @@ namespace Unibase.Platform.Files.Managers
             foreach (var file in files.Where(f => !string.IsNullOrEmpty(f.FileName)))
             {
                 file.FileType = GetDocumentType(Query(request.Identity), file.FileType).Result?.DocumentTypeName ?? file.FileType;
-                Infos.File saved = service.SaveFile(request, file).Result;
+                var response = service.SaveFile(request, file);
+                if (response.Status == ResponseStatus.Failure) throw new InvalidOperationException(response.Errors);
+                Infos.File saved = response.Result;
                 SaveDocumentFile(request, new Requests.DocumentFile
                 {
                     DocumentFileName = file.FileName, FileTitle = saved.FileTitle, FileType = file.FileType,

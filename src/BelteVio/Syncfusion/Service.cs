@@ -30,15 +30,19 @@ namespace Collaboration.DocumentManager.Hubs
 
             var id = Context.ConnectionId;
             var hubContext = Unibase.Platform.Communications.Core.HubHelper.Get<UniDocHub>();
-            if (ConnectedUsers.Count(x => x.ConnectionId == id) == 0)
+            List<UniDocUserDetails> userCollaborators;
+            lock (ConnectedUsers)
             {
-                ConnectedUsers.Add(new UniDocUserDetails { FileId = FileId, FirstName = FirstName, ConnectionId = id, UnibaseId = UnibaseId, DocumentGroup = DocumentGroup });
+                if (ConnectedUsers.Count(x => x.ConnectionId == id) == 0)
+                {
+                    ConnectedUsers.Add(new UniDocUserDetails { FileId = FileId, FirstName = FirstName, ConnectionId = id, UnibaseId = UnibaseId, DocumentGroup = DocumentGroup });
+                }
+
+                var item = ConnectedUsers.Where(u => u.ConnectionId == id).FirstOrDefault();
+
+                //Send connected Users
+                userCollaborators = ConnectedUsers.Where(c => c.FileId == FileId).ToList();
             }
-
-            var item = ConnectedUsers.Where(u => u.ConnectionId == id).FirstOrDefault();
-
-            //Send connected Users
-            List<UniDocUserDetails> userCollaborators = ConnectedUsers.Where(c => c.FileId == FileId).ToList();
             foreach (var user in userCollaborators)
             {
                 hubContext.Clients.Client(user.ConnectionId).SendAsync("connectedUsers", userCollaborators, user.DocumentGroup);
@@ -49,19 +53,23 @@ namespace Collaboration.DocumentManager.Hubs
         public override Task OnDisconnectedAsync(Exception stopCalled)
         {
             var hubContext = Unibase.Platform.Communications.Core.HubHelper.Get<UniDocHub>();
-            var item = ConnectedUsers.FirstOrDefault(x => x.ConnectionId == Context.ConnectionId);
-            if (item != null)
+            List<UniDocUserDetails> userCollaborators;
+            lock (ConnectedUsers)
             {
-                ConnectedUsers.Remove(item);
-            }
+                var item = ConnectedUsers.FirstOrDefault(x => x.ConnectionId == Context.ConnectionId);
+                if (item != null)
+                {
+                    ConnectedUsers.Remove(item);
+                }
 
-            //Send connected Users
-            List<UniDocUserDetails> userCollaborators = ConnectedUsers.Where(c => item != null && c.FileId == item.FileId).ToList();
+                //Send connected Users
+                userCollaborators = ConnectedUsers.Where(c => item != null && c.FileId == item.FileId).ToList();
+            }
             IEnumerable<UniDocUserDetails> collaborators = userCollaborators.Where(c => c.ConnectionId != Context.ConnectionId);
 
             foreach (var user in collaborators)
             {
-                hubContext.Clients.Client(user.ConnectionId).SendAsync("filedisconnect", ConnectedUsers, user.DocumentGroup);
+                hubContext.Clients.Client(user.ConnectionId).SendAsync("filedisconnect", userCollaborators, user.DocumentGroup);
             }
 
             var onDisconnected = base.OnDisconnectedAsync(stopCalled);
@@ -71,7 +79,9 @@ namespace Collaboration.DocumentManager.Hubs
         public List<UniDocUserDetails> GetUserOnlineStatus(string UnibaseId)
         {
             var items = ConnectedUsers;
-            List<UniDocUserDetails> list = ConnectedUsers.Where(item => item.UnibaseId == UnibaseId).ToList();
+            List<UniDocUserDetails> list;
+            lock (ConnectedUsers)
+                list = ConnectedUsers.Where(item => item.UnibaseId == UnibaseId).ToList();
 
             return list;
         }
@@ -80,7 +90,13 @@ namespace Collaboration.DocumentManager.Hubs
         public void ChangeDoc(long fileId, string docData)
         {
             var hubContext = Unibase.Platform.Communications.Core.HubHelper.Get<UniDocHub>();
-            List<UniDocUserDetails> userCollaborators = ConnectedUsers.Where(c => c.ConnectionId != Context.ConnectionId && c.FileId == fileId).ToList();
+            List<UniDocUserDetails> userCollaborators;
+            lock (ConnectedUsers)
+            {
+                if (!ConnectedUsers.Any(c => c.ConnectionId == Context.ConnectionId && c.FileId == fileId))
+                    return;
+                userCollaborators = ConnectedUsers.Where(c => c.ConnectionId != Context.ConnectionId && c.FileId == fileId).ToList();
+            }
 
             foreach (var user in userCollaborators)
                 hubContext.Clients.Client(user.ConnectionId).SendAsync("changedocument", docData);

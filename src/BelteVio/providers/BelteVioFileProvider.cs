@@ -69,6 +69,7 @@ namespace Collaboration.BelteVio.Providers
 
             IFileManager FileManager = DependencyConfig.Resolve<IFileManager>();
             ActionResponse<Unibase.Platform.Files.Infos.File> actionresponse = new ActionResponse<Unibase.Platform.Files.Infos.File>();
+            string userFolder = Path.GetFullPath("tenants/tenants_" + request.Identity.TenantId + "/BelteVio/" + SelectReq.Identity.UserId + "/");
             if (filereq != null)
             {
                 long folderId = 0;                
@@ -92,6 +93,8 @@ namespace Collaboration.BelteVio.Providers
                         else
                             filepath = filepath + filereq.FolderName;
 
+                        if (!Path.GetFullPath(filepath).StartsWith(userFolder, StringComparison.Ordinal))
+                            return ActionResponse<Unibase.Platform.Files.Infos.File>.CreateErrorResponse("417", "Folder is outside the user's folder");
                         if (!Directory.Exists(filepath))
                         {
                             DirectoryInfo di = Directory.CreateDirectory(filepath);
@@ -130,6 +133,8 @@ namespace Collaboration.BelteVio.Providers
 
                     }
                 FileName= filepath + filereq.FileName;
+                if (!Path.GetFullPath(filepath).StartsWith(userFolder, StringComparison.Ordinal) || !Path.GetFullPath(FileName + "." + filereq.FileType).StartsWith(userFolder, StringComparison.Ordinal))
+                    return ActionResponse<Unibase.Platform.Files.Infos.File>.CreateErrorResponse("417", "File is outside the user's folder");
 
                 string docPath = Path.GetFullPath(filepath);
                 if (!Directory.Exists(docPath)) Directory.CreateDirectory(docPath);
@@ -179,7 +184,7 @@ namespace Collaboration.BelteVio.Providers
                 string temptitle = filereq.FileName;
                 if (filereq.FileTitle != null)
                     temptitle = filereq.FileTitle;
-                Collaboration.BelteVio.Files.Requests.File fli = new Collaboration.BelteVio.Files.Requests.File { FileId = filereq.FileId, FileName = filereq.FileName, FileTitle = temptitle, FilePath = filereq.FilePath, FileType = filereq.FileType, InstalledAppId = filereq.RefInstalledAppId, FileTypeId = (int)documentType, FileExists = FilePath, FolderId = folderId, FileSize = fileSize, FileUrl = fileurl, SizeUnit = SizeUnit, Thumbnail = thumbnail, DocumentGroup = doctype.DocumentGroup };
+                Collaboration.BelteVio.Files.Requests.File fli = new Collaboration.BelteVio.Files.Requests.File { FileId = filereq.FileId, FileName = filereq.FileName, FileTitle = temptitle, FilePath = filereq.FilePath, FileType = filereq.FileType, InstalledAppId = filereq.RefInstalledAppId, FileTypeId = (int)documentType, FileExists = FilePath, FolderId = folderId, FileSize = fileSize, FileUrl = fileurl, SizeUnit = SizeUnit, Thumbnail = thumbnail, DocumentGroup = doctype?.DocumentGroup };
 
                 var actionResponse = FileManager.Save(request, fli);
 

@@ -19,7 +19,7 @@ namespace Collaboration.BelteVio.Files.Requests
         public long FileTypeId { get; set; }
         public bool FileExists { get; set; }
         public string FileUrl { get; set; }
-        public bool Priority { get; set; }
+        public bool? Priority { get; set; }
         public int statusId { get; set; }
         public string FileTitle { get; set; }
         public long versionfileid { get; set; }

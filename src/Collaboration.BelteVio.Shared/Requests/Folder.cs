@@ -10,7 +10,7 @@ namespace Collaboration.BelteVio.Files.Requests
         public long ParentId { get; set; }
         public long InstalledAppId { get; set; }   
         public int statusId { get; set; }
-        public bool Priority { get; set; }
+        public bool? Priority { get; set; }
         public string FolderUrl { get; set; }
         public string Color { get; set; }
         public string FolderTitle { get; set; }

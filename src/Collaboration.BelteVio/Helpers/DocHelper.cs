@@ -173,7 +173,7 @@ namespace Collaboration.BelteVio.Helpers
             FileStream outputStream = null;
             try
             {
-                using (outputStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (outputStream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
                 {
                     stream.WriteTo(outputStream);
                     outputStream.Close();

@@ -72,13 +72,13 @@ namespace Collaboration.BelteVio.Helpers
                     string base64Img = string.Empty;
                     using (MemoryStream ms = new MemoryStream(imagebytes))
                     {
-                        System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
+                        using System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
                         var resizeW = 550;
                         var resizeH = 200;
-                        Bitmap bmp = new Bitmap(resizeW, resizeH);
-                        Graphics graphics = Graphics.FromImage(bmp);
+                        using Bitmap bmp = new Bitmap(resizeW, resizeH);
+                        using Graphics graphics = Graphics.FromImage(bmp);
                         graphics.DrawImage(img ,0,0, resizeW, resizeH);
-                        Bitmap newImage = new Bitmap(bmp);
+                        using Bitmap newImage = new Bitmap(bmp);
                         ImageConverter converter = new ImageConverter();
                         imagebytes = (byte[])converter.ConvertTo(newImage, typeof(byte[]));
                           base64Img = "data:image/*;base64," + Convert.ToBase64String(imagebytes);
@@ -118,7 +118,7 @@ namespace Collaboration.BelteVio.Helpers
             FileStream outputStream = null;
             try
             {
-                ExcelEngine excelEngine = new ExcelEngine();
+                using ExcelEngine excelEngine = new ExcelEngine();
                 IApplication application = excelEngine.Excel;
                 stream = Workbook.Save<Stream>(data);
                 workbook = application.Workbooks.Open(stream);
@@ -128,6 +128,7 @@ namespace Collaboration.BelteVio.Helpers
 
                 workbook.Close();
                 outputStream.Dispose();
+                stream.Close();
 
             }
             catch (System.Exception)
@@ -148,7 +149,7 @@ namespace Collaboration.BelteVio.Helpers
             FileStream fileStream = null;
             try
             {
-                fileStream = new FileStream(filepath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                fileStream = new FileStream(filepath, FileMode.Create, FileAccess.ReadWrite);
                 stream.CopyTo(fileStream);
                 fileStream.Close();
                 return fileStream;
@@ -185,7 +186,7 @@ namespace Collaboration.BelteVio.Helpers
             Stream inputStream = null;
             try
             {
-                ExcelEngine excelEngine = new ExcelEngine();
+                using ExcelEngine excelEngine = new ExcelEngine();
                 IApplication application = excelEngine.Excel;
                 inputStream = Workbook.Save<Stream>(saveSettings);
                 workbook = application.Workbooks.Open(inputStream);

@@ -118,6 +118,8 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                 fs.ShareUsers = users;
 
                 var sharemanag = fileManager.Share(request, fs);
+                if (sharemanag.Status == ResponseStatus.Failure)
+                    return ActionResponse<ExpandoObject>.CreateErrorResponse("417", sharemanag.Errors);
 
                 var resultshare = sharemanag.Result;
 

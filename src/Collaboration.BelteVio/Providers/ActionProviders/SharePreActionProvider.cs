@@ -99,6 +99,8 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                 foreach (Files.Requests.ShareUsers i in u)
                 {
                     ActionResponse<Files.Infos.ShareUsers> resp = fmanager.SaveShareUsers(request, i);
+                    if (resp.Status == ResponseStatus.Failure)
+                        return ActionResponse<ExpandoObject>.CreateErrorResponse("417", resp.Errors);
                 }
 
                 return ActionResponse<ExpandoObject>.CreateSuccessResponse("Success", exo);

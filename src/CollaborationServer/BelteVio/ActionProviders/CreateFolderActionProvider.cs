@@ -112,6 +112,13 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                 if (retval.Result != null)
                     parentid = retval.Result.FolderName;
 
+                var userFolder = Path.GetFullPath("tenants/tenants_" + request.Identity.TenantId + "/BelteVio/" + selectrequest.Identity.UserId + "/");
+                if (!Path.GetFullPath(Path.Combine(directoryPath, foldername)).StartsWith(userFolder, StringComparison.Ordinal))
+                {
+                    if (uow.StartedLocal) request.RollbackTransaction();
+                    return ActionResponse<ExpandoObject>.CreateErrorResponse("417", "Folder is outside the user's folder");
+                }
+
                 if (parentid != "0")
                 {
                     if (!Directory.Exists(directoryPath))
@@ -156,6 +163,7 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                     if (updateFolder.Status == ResponseStatus.Failure)
                     {
                         if (uow.StartedLocal) request.RollbackTransaction();
+                        return ActionResponse<ExpandoObject>.CreateErrorResponse("417", updateFolder.Errors);
                     }
 
                 }

@@ -125,6 +125,8 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                     foreach (var x in l_shareUsers)
                     {
                         var saveShareusers = manager.SaveShareUsers(request, x);
+                        if (saveShareusers.Status == ResponseStatus.Failure)
+                            return ActionResponse<ExpandoObject>.CreateErrorResponse("417", saveShareusers.Errors);
                     }
                 }
 

@@ -171,10 +171,10 @@ namespace Collaboration.BelteVio.Managers
                         fileEntity.FileTypeId = filereq.FileTypeId != 0 ? filereq.FileTypeId : fileEntity.FileTypeId;
                         fileEntity.FileUrl = !string.IsNullOrEmpty(filereq.FileUrl) ? filereq.FileUrl : fileEntity.FileUrl;
                         fileEntity.SizeUnit = !string.IsNullOrEmpty(filereq.SizeUnit) ? filereq.SizeUnit : fileEntity.SizeUnit;
-                        fileEntity.Priority = !string.IsNullOrEmpty(filereq.Priority.ToString()) ? filereq.Priority : fileEntity.Priority;
+                        fileEntity.Priority = !string.IsNullOrEmpty(filereq.Priority.ToString()) ? filereq.Priority.Value : fileEntity.Priority;
                         fileEntity.versionfileid = filereq.versionfileid != 0 ? filereq.versionfileid : fileEntity.versionfileid;
                         fileEntity.statusid = filereq.statusId != 0 ? filereq.statusId : fileEntity.statusid;
-                        fileEntity.FileTitle = !string.IsNullOrEmpty(filereq.FileTitle) ? filereq.FileTitle : fileEntity.FileName;
+                        fileEntity.FileTitle = !string.IsNullOrEmpty(filereq.FileTitle) ? filereq.FileTitle : fileEntity.FileTitle ?? fileEntity.FileName;
                         fileEntity.Thumbnail = !string.IsNullOrEmpty(filereq.Thumbnail) ? filereq.Thumbnail : fileEntity.Thumbnail;
                         fileEntity.DocumentGroup = !string.IsNullOrEmpty(filereq.DocumentGroup) ? filereq.DocumentGroup : fileEntity.DocumentGroup;
                         ActionResponse<FileEntity> entityRes = _repository.Save<FileEntity>(request, fileEntity);
@@ -451,7 +451,7 @@ namespace Collaboration.BelteVio.Managers
                             if (req.FolderName != null)
                             {
                                 var folderres = GetFolderbyFoldername(selectreq, req.FolderName).Result;
-                                if (folderres != null)
+                                if (folderres != null && folderres.FolderId != req.FolderId)
                                 {
 
                                     req.FolderTitle = folderEntity.FolderName;
@@ -463,7 +463,7 @@ namespace Collaboration.BelteVio.Managers
                         folderEntity.FolderPath = !string.IsNullOrEmpty(req.FolderPath) ? req.FolderPath : folderEntity.FolderPath;
                         folderEntity.ParentId = (req.ParentId != 0 ? req.ParentId : folderEntity.ParentId);
                         folderEntity.InstalledAppId = (req.InstalledAppId != 0 ? req.InstalledAppId : installedappid);
-                        folderEntity.Priority = (!string.IsNullOrEmpty(req.Priority.ToString()) ? req.Priority : folderEntity.Priority);
+                        folderEntity.Priority = (!string.IsNullOrEmpty(req.Priority.ToString()) ? req.Priority.Value : folderEntity.Priority);
                         folderEntity.FolderUrl = !string.IsNullOrEmpty(req.FolderUrl) ? req.FolderUrl : folderEntity.FolderUrl;
                         folderEntity.Color = !string.IsNullOrEmpty(filtercolor.ToString()) ? filtercolor : folderEntity.Color;
                         folderEntity.Title= !string.IsNullOrEmpty(req.FolderTitle) ? req.FolderTitle : folderEntity.Title;
@@ -532,7 +532,7 @@ namespace Collaboration.BelteVio.Managers
                 Identity = request.Identity
             };
             var filter = false;
-            if (file.FileType != "undefined" || (file.FileType != null))
+            if (file.FileType != "undefined" && (file.FileType != null))
             {
                 if (file.FileType == "file")
                 {
@@ -546,6 +546,7 @@ namespace Collaboration.BelteVio.Managers
 
                     file.Priority = filter;
                     file.FolderId = incomingfile.Result.FolderId;
+                    file.FileType = incomingfile.Result.FileType;
                     var response = Save(request, file);
                 }
                 if (file.FileType == "folder")
@@ -570,7 +571,7 @@ namespace Collaboration.BelteVio.Managers
             }
             else
             {
-                ActionResponse.CreateErrorResponse
+                return ActionResponse.CreateErrorResponse
                ("417", "FileType not Specified");
             }
 
@@ -713,6 +714,7 @@ namespace Collaboration.BelteVio.Managers
                     {
                         if (tran.StartedLocal)
                             request1.RollbackTransaction();
+                        request.Identity.TenantId = tenantid;
                         return ActionResponse<FileShare>.CreateErrorResponse("417", exception.Message);
                     }
 
@@ -1082,7 +1084,7 @@ namespace Collaboration.BelteVio.Managers
                 {
                     NewUploadReq = false;
                     UpdatedBy = response.Result.LastUpdatedByName;
-                    DateTime today = DateTime.UtcNow;
+                    DateTime today = DateTime.Now;
                     System.TimeSpan diff = today.Subtract(LastUpdateDate);
                     if (diff.Days != 0)
                     {
@@ -1156,6 +1158,7 @@ namespace Collaboration.BelteVio.Managers
         public ActionResponse<Unibase.Platform.Files.Infos.DocumentFile> SaveSpreadSheet(ActionRequest request, SpreadSheetAutoSave data)
         {
             string incomingfilename = "";
+            lock (ReqArray)
             try
             {
                 using (var tran = request.BeginTransaction())
@@ -1247,7 +1250,7 @@ namespace Collaboration.BelteVio.Managers
             catch
             {
                 //remove item from ReqArray List because of exception in the current query
-                ReqArray.RemoveAt(0);
+                ReqArray.Remove(data);
                 throw;
             }
             finally
@@ -1845,7 +1848,7 @@ namespace Collaboration.BelteVio.Managers
             {
                 providerId = fileProvider.FileProviderId;
             }
-            providerName = fileProvider.ProviderName;
+            providerName = fileProvider?.ProviderName;
             var fileProvider_service = DependencyConfig.Resolve<Unibase.Platform.Files.Providers.IFileProvider>(providerName);
             var fileResponse = fileProvider_service.SaveFile(request, fileReq);
             var file = fileResponse.Result;
@@ -1989,7 +1992,7 @@ namespace Collaboration.BelteVio.Managers
             {
                 providerId = fileProvider.FileProviderId;
             }
-            providerName = fileProvider.ProviderName;
+            providerName = fileProvider?.ProviderName;
             var fileProvider_service = DependencyConfig.Resolve<Unibase.Platform.Files.Providers.IFileProvider>(providerName);
             var fileResponse = fileProvider_service.SaveFile(request, fileReq);
             var file = fileResponse.Result;
@@ -2052,7 +2055,7 @@ namespace Collaboration.BelteVio.Managers
                 {
                     providerId = fileProvider.FileProviderId;
                 }
-                providerName = fileProvider.ProviderName;
+                providerName = fileProvider?.ProviderName;
                 var fileProvider_service = DependencyConfig.Resolve<Unibase.Platform.Files.Providers.IFileProvider>(providerName);
                 var fileResponse = fileProvider_service.SaveFile(request, fileReq);
                 var file = fileResponse.Result;
