@@ -133,10 +133,10 @@ namespace Collaboration.BelteVio.Providers
 
                     }
                 FileName= filepath + filereq.FileName;
-                if (!Path.GetFullPath(filepath).StartsWith(userFolder, StringComparison.Ordinal) || !Path.GetFullPath(FileName + "." + filereq.FileType).StartsWith(userFolder, StringComparison.Ordinal))
-                    return ActionResponse<Unibase.Platform.Files.Infos.File>.CreateErrorResponse("417", "File is outside the user's folder");
 
                 string docPath = Path.GetFullPath(filepath);
+                if (!docPath.StartsWith(userFolder, StringComparison.Ordinal) || !Path.GetFullPath(FileName + "." + filereq.FileType).StartsWith(userFolder, StringComparison.Ordinal))
+                    return ActionResponse<Unibase.Platform.Files.Infos.File>.CreateErrorResponse("417", "File is outside the user's folder");
                 if (!Directory.Exists(docPath)) Directory.CreateDirectory(docPath);
                 var Path1 = filepath + filereq.FileName + "." + filereq.FileType;
                 bool FilePath = System.IO.File.Exists(Path1);
