@@ -40,9 +40,9 @@ namespace Collaboration.BelteVio.Helpers
                 stream = File.Open(path, FileMode.Open);
                 string[] extension = path.Split('.');
                 string type = extension[extension.Length - 1];
-                string  conteindata = FileDataFromStream(stream, type);
+                string  json = FileDataFromStream(stream, type);
                 stream.Close();
-                return conteindata;
+                return json;
             }
             catch (System.Exception)
             {
@@ -84,7 +84,7 @@ namespace Collaboration.BelteVio.Helpers
         {
             if (string.IsNullOrEmpty(format))
             {
-                throw new NotSupportedException("GalmeLio DocumentEditor does not support this file format.");
+                throw new NotSupportedException("Syncfusion DocumentEditor does not support this file format.");
             }
             switch (format.ToLower())
             {
@@ -103,7 +103,7 @@ namespace Collaboration.BelteVio.Helpers
                 case "xml":
                     return FormatType.WordML;
                 default:
-                    throw new NotSupportedException("GalmeLio DocumentEditor does not support this file format.");
+                    throw new NotSupportedException("Syncfusion DocumentEditor does not support this file format.");
             }
         }
 
@@ -134,18 +134,18 @@ namespace Collaboration.BelteVio.Helpers
         {
             FileStream filestream = null;
             Syncfusion.Pdf.PdfDocument pdfDoc = null;
-            Syncfusion.DocIO.DLS.WordDocument javaDoc = null;
+            Syncfusion.DocIO.DLS.WordDocument wordDocument = null;
             Syncfusion.DocIORenderer.DocIORenderer renderer = null;
             try
             {
                 filestream = new FileStream(filepath, FileMode.Open, FileAccess.Read);
-                javaDoc = new Syncfusion.DocIO.DLS.WordDocument(filestream, Syncfusion.DocIO.FormatType.Automatic);
+                wordDocument = new Syncfusion.DocIO.DLS.WordDocument(filestream, Syncfusion.DocIO.FormatType.Automatic);
                 renderer = new Syncfusion.DocIORenderer.DocIORenderer();
                 renderer.Settings.ChartRenderingOptions.ImageFormat = ExportImageFormat.Jpeg;
-                pdfDoc = renderer.ConvertToPDF(javaDoc);
+                pdfDoc = renderer.ConvertToPDF(wordDocument);
  
                 renderer.Dispose();
-                javaDoc.Dispose();
+                wordDocument.Dispose();
                 MemoryStream stream = new MemoryStream();
                 pdfDoc.Save(stream);
                 pdfDoc.Close();
@@ -157,8 +157,8 @@ namespace Collaboration.BelteVio.Helpers
             {
                 if (filestream != null)
                     filestream.Close();
-                if (javaDoc != null)
-                    javaDoc.Close();
+                if (wordDocument != null)
+                    wordDocument.Close();
                 if (renderer != null)
                     renderer.Dispose();
                 if (pdfDoc != null)

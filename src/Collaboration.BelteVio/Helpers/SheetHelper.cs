@@ -67,7 +67,6 @@ namespace Collaboration.BelteVio.Helpers
                         imagebytes = memory.ToArray();
                     }
                     string imagePath = filepath + ".jpg";
-                    string reszieimage = filepath + "reszieimage.jpg";
                     File.WriteAllBytes(imagePath, imagebytes);
                     string base64Img = string.Empty;
                     using (MemoryStream ms = new MemoryStream(imagebytes))
@@ -181,7 +180,6 @@ namespace Collaboration.BelteVio.Helpers
         public static Stream Toods(string filepath, SaveSettings saveSettings)
         {
             FileStream filestream = null;
-            MemoryStream ms = new MemoryStream();
             IWorkbook workbook = null;
             Stream inputStream = null;
             try
@@ -203,8 +201,6 @@ namespace Collaboration.BelteVio.Helpers
             {
                 if (filestream != null)
                     filestream.Close();
-                if (ms != null)
-                    ms.Close();
                 if (workbook != null)
                     workbook.Close();
                 if (inputStream != null)
