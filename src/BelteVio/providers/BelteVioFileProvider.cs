@@ -13,7 +13,6 @@ using Unibase.Platform.Files.Providers;
 using Unibase.Platform.Files.Resources;
 using Unibase.Platform.Keys;
 using File = Unibase.Platform.Files.Requests.File;
-using FileManager = Collaboration.BelteVio.Managers.FileManager;
 
 namespace Collaboration.BelteVio.Providers
 {
@@ -67,7 +66,7 @@ namespace Collaboration.BelteVio.Providers
         {
             var SelectReq = new SelectRequest(request.Transaction) { Identity = request.Identity };
 
-            IFileManager FileManager = DependencyConfig.Resolve<IFileManager>();
+            IFileManager fileManager = DependencyConfig.Resolve<IFileManager>();
             ActionResponse<Unibase.Platform.Files.Infos.File> actionresponse = new ActionResponse<Unibase.Platform.Files.Infos.File>();
             string userFolder = Path.GetFullPath("tenants/tenants_" + request.Identity.TenantId + "/BelteVio/" + SelectReq.Identity.UserId + "/");
             if (filereq != null)
@@ -75,7 +74,7 @@ namespace Collaboration.BelteVio.Providers
                 long folderId = 0;                
                 string filepath;
                 string FileName = "";
-                string CompareFilePath = "";
+                string folderHierarchy = "";
                 
                         if (!string.IsNullOrEmpty(filereq.FolderName))
                         {
@@ -86,9 +85,9 @@ namespace Collaboration.BelteVio.Providers
                         if (filereq.RefId != 0)
                         {
                             RefFolderId = filereq.RefId;
-                            CompareFilePath = FileManager.GetFolderHierarchy(SelectReq, Convert.ToInt64(filereq.RefId));
-                            if (CompareFilePath != null)
-                                filepath = filepath + CompareFilePath + "/" + filereq.FolderName;
+                            folderHierarchy = fileManager.GetFolderHierarchy(SelectReq, Convert.ToInt64(filereq.RefId));
+                            if (folderHierarchy != null)
+                                filepath = filepath + folderHierarchy + "/" + filereq.FolderName;
                         }
                         else
                             filepath = filepath + filereq.FolderName;
@@ -97,14 +96,14 @@ namespace Collaboration.BelteVio.Providers
                             return ActionResponse<Unibase.Platform.Files.Infos.File>.CreateErrorResponse("417", "Folder is outside the user's folder");
                         if (!Directory.Exists(filepath))
                         {
-                            DirectoryInfo di = Directory.CreateDirectory(filepath);
+                            Directory.CreateDirectory(filepath);
                             Collaboration.BelteVio.Files.Requests.Folder folder = new Collaboration.BelteVio.Files.Requests.Folder { ParentId = RefFolderId, FolderName = filereq.FolderName, FolderPath = filepath, InstalledAppId = Convert.ToInt64(filereq.RefInstalledAppId) };
-                            var actionresponseforfolder = FileManager.SaveFolder(request, folder);
+                            var actionresponseforfolder = fileManager.SaveFolder(request, folder);
                             folderId = actionresponseforfolder.Result.FolderId;
                         }
                         else
                         {
-                            folderId = FileManager.GetFolder(SelectReq, filepath).Result.FolderId;
+                            folderId = fileManager.GetFolder(SelectReq, filepath).Result.FolderId;
                             Console.WriteLine("Already Folder Exits With Same Name");
                         }
                         filepath = filepath + "/";
@@ -125,9 +124,9 @@ namespace Collaboration.BelteVio.Providers
                         if (filereq.RefId != 0)
                         {
                             folderId = filereq.RefId;
-                            CompareFilePath = FileManager.GetFolderHierarchy(SelectReq, Convert.ToInt64(filereq.RefId));
-                            if (CompareFilePath != null)
-                              filepath = filepath + CompareFilePath + "/" ;
+                            folderHierarchy = fileManager.GetFolderHierarchy(SelectReq, Convert.ToInt64(filereq.RefId));
+                            if (folderHierarchy != null)
+                              filepath = filepath + folderHierarchy + "/" ;
                         }
 
 
@@ -138,43 +137,42 @@ namespace Collaboration.BelteVio.Providers
                 if (!docPath.StartsWith(userFolder, StringComparison.Ordinal) || !Path.GetFullPath(FileName + "." + filereq.FileType).StartsWith(userFolder, StringComparison.Ordinal))
                     return ActionResponse<Unibase.Platform.Files.Infos.File>.CreateErrorResponse("417", "File is outside the user's folder");
                 if (!Directory.Exists(docPath)) Directory.CreateDirectory(docPath);
-                var Path1 = filepath + filereq.FileName + "." + filereq.FileType;
-                bool FilePath = System.IO.File.Exists(Path1);
-                    if (!FilePath)
+                var storedFilePath = filepath + filereq.FileName + "." + filereq.FileType;
+                bool fileExists = System.IO.File.Exists(storedFilePath);
+                    if (!fileExists)
                     {
-                        FileStream fs = System.IO.File.Create(Path1);
+                        FileStream fs = System.IO.File.Create(storedFilePath);
                         fs.Close();
                     }
                 if (!string.IsNullOrEmpty(filereq.FileData))
                 {
                     byte[] bytes = Convert.FromBase64String(filereq.FileData);
-                    System.IO.File.WriteAllBytes(Path1, bytes);
+                    System.IO.File.WriteAllBytes(storedFilePath, bytes);
                 }
-                filereq.FilePath = Path1;
-                long size = new FileInfo(Path1).Length;
-                List<string> FileSizeResullt = FileManager.GetFileSize(size);
+                filereq.FilePath = storedFilePath;
+                long size = new FileInfo(storedFilePath).Length;
+                List<string> fileSizeResult = fileManager.GetFileSize(size);
                 double fileSize = 0; string SizeUnit = "";
-                    if (FileSizeResullt != null)
+                    if (fileSizeResult != null)
                     {
-                        fileSize = Math.Round(Convert.ToDouble(FileSizeResullt[0]), 2);
-                        SizeUnit = FileSizeResullt[1];
+                        fileSize = Math.Round(Convert.ToDouble(fileSizeResult[0]), 2);
+                        SizeUnit = fileSizeResult[1];
                     }
-                 string sitedirectory = ConfigurationRegistry.Configuration["currenturl"];
-                string fileurl = FileManager.getFileUrl();
+                string fileurl = fileManager.getFileUrl();
                 Unibase.Platform.Files.Enums.DocumentType documentType = Unibase.Platform.Files.Enums.DocumentType.DOC;
                 bool IsFileType = Enum.IsDefined(typeof(Unibase.Platform.Files.Enums.DocumentType), filereq.FileType.ToLower());
                 if (IsFileType)
                 {
                     documentType = (Unibase.Platform.Files.Enums.DocumentType)Enum.Parse(typeof(Unibase.Platform.Files.Enums.DocumentType), filereq.FileType.ToLower());                    
                 }
-                var FileManager1 = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
-                var doctype = FileManager1.GetDocumentType(SelectReq, Convert.ToInt64(documentType)).Result;
+                var platformFileManager = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
+                var doctype = platformFileManager.GetDocumentType(SelectReq, Convert.ToInt64(documentType)).Result;
                 string thumbnail = "";
                     if (doctype != null)
                     {
                         if (doctype.DocumentGroup == "Excel")
                         {
-                            thumbnail = SheetHelper.Thumbnail(Path1);
+                            thumbnail = SheetHelper.Thumbnail(storedFilePath);
                         }
                         if (doctype.DocumentGroup == "Image")
                         {
@@ -184,9 +182,9 @@ namespace Collaboration.BelteVio.Providers
                 string temptitle = filereq.FileName;
                 if (filereq.FileTitle != null)
                     temptitle = filereq.FileTitle;
-                Collaboration.BelteVio.Files.Requests.File fli = new Collaboration.BelteVio.Files.Requests.File { FileId = filereq.FileId, FileName = filereq.FileName, FileTitle = temptitle, FilePath = filereq.FilePath, FileType = filereq.FileType, InstalledAppId = filereq.RefInstalledAppId, FileTypeId = (int)documentType, FileExists = FilePath, FolderId = folderId, FileSize = fileSize, FileUrl = fileurl, SizeUnit = SizeUnit, Thumbnail = thumbnail, DocumentGroup = doctype?.DocumentGroup };
+                Collaboration.BelteVio.Files.Requests.File file = new Collaboration.BelteVio.Files.Requests.File { FileId = filereq.FileId, FileName = filereq.FileName, FileTitle = temptitle, FilePath = filereq.FilePath, FileType = filereq.FileType, InstalledAppId = filereq.RefInstalledAppId, FileTypeId = (int)documentType, FileExists = fileExists, FolderId = folderId, FileSize = fileSize, FileUrl = fileurl, SizeUnit = SizeUnit, Thumbnail = thumbnail, DocumentGroup = doctype?.DocumentGroup };
 
-                var actionResponse = FileManager.Save(request, fli);
+                var actionResponse = fileManager.Save(request, file);
 
                 actionresponse.Result = new Unibase.Platform.Files.Infos.File {
                     FileId = actionResponse.Result.FileId,
