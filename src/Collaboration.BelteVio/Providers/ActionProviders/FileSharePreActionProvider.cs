@@ -32,46 +32,43 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                 List<ShareUsers> users = new List<ShareUsers>();
                 ShareUsers share_users;
 
-                IDictionary<string, object> action_props = ((IDictionary<string, object>)obj);
+                IDictionary<string, object> action_props = obj;
                 List<string> guestUsers = new List<string>();
 
                 var fileManager = DependencyConfig.Resolve<IFileManager>();
-                var FileManager = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
+                var platformFileManager = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
 
-                var fileid = Convert.ToString(Convert.ChangeType(action_props["share_fileid"].ToString(), typeof(object)));
+                var fileid = action_props["share_fileid"].ToString();
 
-                var foldetId = Convert.ToString(Convert.ChangeType(action_props["folderid"].ToString(), typeof(object)));
+                var folderId = action_props["folderid"].ToString();
 
-                var permissionlevel = Convert.ToString(Convert.ChangeType(action_props["permissionlevel"].ToString(), typeof(object)));
+                var permissionlevel = action_props["permissionlevel"].ToString();
 
-                var FileTypeId = Convert.ToString(Convert.ChangeType(action_props["filetypeid"].ToString(), typeof(object)));
+                var FileTypeId = action_props["filetypeid"].ToString();
 
-                var UserId = Convert.ToString(Convert.ChangeType(action_props["userids"].ToString(), typeof(object)));
+                var userIds = action_props["userids"].ToString();
 
-                var hh = System.Text.Json.JsonSerializer.Deserialize<List<object>>(UserId);
+                var userItems = System.Text.Json.JsonSerializer.Deserialize<List<object>>(userIds);
                 List<long> userList = new List<long>();
-                foreach (var inputItem in hh)
+                foreach (var inputItem in userItems)
                 {
-                    string Inputitem = "";
-                    Inputitem = inputItem.ToString();
-                    if (Inputitem.Contains("@"))
+                    string entry = inputItem.ToString();
+                    if (entry.Contains("@"))
                     {
-                        string user = Convert.ToString(Inputitem);
-                        guestUsers.Add(user);
+                        guestUsers.Add(entry);
                         continue;
                     }
-                    long Inputableitem = Convert.ToInt64(Inputitem);
-                    userList.Add(Inputableitem);
+                    userList.Add(Convert.ToInt64(entry));
                 }
 
                 long DocFileID = 0;
                 if (Convert.ToInt64(fileid) != 0)
                 {
-                    dynamic object_Physicalfile = FileManager.GetDocumentFileBySourceFileId(s, Convert.ToInt64(fileid)).Result;
-                    if (object_Physicalfile != null)
+                    dynamic documentFile = platformFileManager.GetDocumentFileBySourceFileId(s, Convert.ToInt64(fileid)).Result;
+                    if (documentFile != null)
                     {
                         DocFileID = Convert.ToInt64(fileid);
-                        fileid = object_Physicalfile.DocumentFileId.ToString();
+                        fileid = documentFile.DocumentFileId.ToString();
 
                     }
                 }
@@ -84,7 +81,7 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                         share_users = new ShareUsers();
                         share_users.UserId = userList[itemcount];
                         share_users.EmailAddress = "";
-                        share_users.PermissionLevel = Convert.ToInt64(Convert.ChangeType(permissionlevel, typeof(long)));
+                        share_users.PermissionLevel = Convert.ToInt64(permissionlevel);
                         users.Add(share_users);
                     }
                 }
@@ -93,7 +90,7 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                     share_users = new ShareUsers();
                     share_users.UserId = 0;
                     share_users.EmailAddress = "";
-                    share_users.PermissionLevel = Convert.ToInt64(Convert.ChangeType(permissionlevel, typeof(long)));
+                    share_users.PermissionLevel = Convert.ToInt64(permissionlevel);
                     users.Add(share_users);
                 }
 
@@ -104,24 +101,24 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                         share_users = new ShareUsers();
                         share_users.UserId = 0;
                         share_users.EmailAddress = guestUsers[itemcount];
-                        share_users.PermissionLevel = Convert.ToInt64(Convert.ChangeType(permissionlevel, typeof(long)));
+                        share_users.PermissionLevel = Convert.ToInt64(permissionlevel);
                         users.Add(share_users);
                     }
                 }
 
                 FileShare fs = new FileShare();
-                fs.FileId = Convert.ToInt64(Convert.ChangeType(fileid, typeof(long)));
-                fs.FolderId = Convert.ToInt64(Convert.ChangeType(foldetId, typeof(long)));
-                fs.FileTypeId = Convert.ToInt32(Convert.ChangeType(FileTypeId, typeof(int)));
+                fs.FileId = Convert.ToInt64(fileid);
+                fs.FolderId = Convert.ToInt64(folderId);
+                fs.FileTypeId = Convert.ToInt32(FileTypeId);
                 fs.FileUrl = "";
                 fs.SourcefileId = DocFileID;
                 fs.ShareUsers = users;
 
-                var sharemanag = fileManager.Share(request, fs);
-                if (sharemanag.Status == ResponseStatus.Failure)
-                    return ActionResponse<ExpandoObject>.CreateErrorResponse("417", sharemanag.Errors);
+                var shareResponse = fileManager.Share(request, fs);
+                if (shareResponse.Status == ResponseStatus.Failure)
+                    return ActionResponse<ExpandoObject>.CreateErrorResponse("417", shareResponse.Errors);
 
-                var resultshare = sharemanag.Result;
+                var resultshare = shareResponse.Result;
 
                 List<string> emails = new List<string>();
                 if (resultshare.ShareUsers != null)
@@ -133,7 +130,7 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                             emails.Add(item.EmailAddress);
                         }
                     }
-                    var mail = fileManager.SendMail(request, emails, resultshare.SourceFileId, resultshare.FolderId);
+                    fileManager.SendMail(request, emails, resultshare.SourceFileId, resultshare.FolderId);
 
                 }
 

@@ -36,27 +36,20 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
         {
             using (request.BeginTransaction())
             {
-                SelectRequest s = new SelectRequest(request.Transaction) { Identity = request.Identity };
-                List<Files.Requests.ShareUsers> u = new List<Files.Requests.ShareUsers>();
-                Files.Requests.ShareUsers x = new Files.Requests.ShareUsers();
-                ExpandoObject exo = new ExpandoObject();
+                SelectRequest srequest = new SelectRequest(request.Transaction) { Identity = request.Identity };
+                List<Files.Requests.ShareUsers> shareUsers = new List<Files.Requests.ShareUsers>();
+                ExpandoObject result = new ExpandoObject();
 
+                IDictionary<string, dynamic> props = obj;
 
-                var expoProps = new Dictionary<string, dynamic>();
-                IDictionary<string, dynamic> p = obj;
+                IFileManager fileManager = DependencyConfig.Resolve<IFileManager>();
 
-                List<string> Expando = new List<string>();
+                var FileId = props["share_fileid"].ToString();
+                var FolderId = props["folderid"].ToString();
+                var permission = props["permission"].ToString();
+                var filetypeId = props["filetypeid"].ToString();
 
-                IFileManager fmanager = DependencyConfig.Resolve<IFileManager>();
-
-                Unibase.Platform.Files.Managers.IFileManager fileManager = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
-
-                var FileId = Convert.ChangeType(p["share_fileid"].ToString(), typeof(object)).ToString();
-                var FolderId = Convert.ChangeType(p["folderid"].ToString(), typeof(object)).ToString();
-                var perm = Convert.ChangeType(p["permission"].ToString(), typeof(object)).ToString();
-                var filetypeId = Convert.ChangeType(p["filetypeid"].ToString(), typeof(object)).ToString();
-
-                var userids = Convert.ChangeType(p["userids"].ToString(), typeof(object)).ToString().Split('|');
+                var userids = props["userids"].ToString().Split('|');
 
                 foreach (var userid in userids)
 
@@ -66,20 +59,19 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                     {
                         if (Convert.ToInt64(FileId) != 0)
                         {
-                            var d = fmanager.GetSharebyFileId(s, Convert.ToInt64(FileId)).Result;
+                            var fileShare = fileManager.GetSharebyFileId(srequest, Convert.ToInt64(FileId)).Result;
 
-                            if (d != null)
+                            if (fileShare != null)
                             {
-                                var e = fmanager.GetShareUser(s, d.ShareId, UserId);
+                                var existingUser = fileManager.GetShareUser(srequest, fileShare.ShareId, UserId);
 
-                                if (e.Result != null)
+                                if (existingUser.Result != null)
                                 {
 
-                                    Files.Requests.ShareUsers w = new Files.Requests.ShareUsers();
-                                    w.ShareUserId = e.Result.ShareUserId;
-                                    w.PermissionLevel = Convert.ToInt64(perm);
-                                    x = w;
-                                    u.Add(x);
+                                    Files.Requests.ShareUsers shareUser = new Files.Requests.ShareUsers();
+                                    shareUser.ShareUserId = existingUser.Result.ShareUserId;
+                                    shareUser.PermissionLevel = Convert.ToInt64(permission);
+                                    shareUsers.Add(shareUser);
 
 
                                 }
@@ -87,7 +79,7 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                                 else
 
                                 {
-                                    exo = obj;
+                                    result = obj;
 
 
                                 }
@@ -96,14 +88,14 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                     }
                 }
 
-                foreach (Files.Requests.ShareUsers i in u)
+                foreach (Files.Requests.ShareUsers shareUser in shareUsers)
                 {
-                    ActionResponse<Files.Infos.ShareUsers> resp = fmanager.SaveShareUsers(request, i);
+                    ActionResponse<Files.Infos.ShareUsers> resp = fileManager.SaveShareUsers(request, shareUser);
                     if (resp.Status == ResponseStatus.Failure)
                         return ActionResponse<ExpandoObject>.CreateErrorResponse("417", resp.Errors);
                 }
 
-                return ActionResponse<ExpandoObject>.CreateSuccessResponse("Success", exo);
+                return ActionResponse<ExpandoObject>.CreateSuccessResponse("Success", result);
             }
         }
         public List<UniqueKey> AppliedApps => new List<UniqueKey> { Actions.CreateFolder };

@@ -98,7 +98,7 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                     InstalledAppId = Convert.ToInt64(((IDictionary<string, object>)requestParameters[0].Parameters)["installedappid"].ToString())
                 };
 
-                var newFolderId = manager.SaveFolder(request, FolderRequest);
+                manager.SaveFolder(request, FolderRequest);
                 var path = manager.GetFolderHierarchy(selectrequest, Convert.ToInt64(parentid));
                 directoryPath = "tenants/tenants_" + request.Identity.TenantId + "/BelteVio/" + selectrequest.Identity.UserId + "/";
 
@@ -107,10 +107,10 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                     directoryPath += path;
                 }
 
-                var retval = manager.GetFolder(selectrequest, Convert.ToInt64(parentid));
+                var parentFolder = manager.GetFolder(selectrequest, Convert.ToInt64(parentid));
 
-                if (retval.Result != null)
-                    parentid = retval.Result.FolderName;
+                if (parentFolder.Result != null)
+                    parentid = parentFolder.Result.FolderName;
 
                 var userFolder = Path.GetFullPath("tenants/tenants_" + request.Identity.TenantId + "/BelteVio/" + selectrequest.Identity.UserId + "/");
                 if (!Path.GetFullPath(Path.Combine(directoryPath, foldername)).StartsWith(userFolder, StringComparison.Ordinal))
@@ -124,19 +124,19 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
                     if (!Directory.Exists(directoryPath))
                     {
                         Directory.CreateDirectory(directoryPath);
-                        var ChildDirPath = Path.Combine(directoryPath, foldername.ToString());
+                        var ChildDirPath = Path.Combine(directoryPath, foldername);
                         Directory.CreateDirectory(ChildDirPath);
                     }
                     else
                     { 
-                        var ChildDirPath = Path.Combine(directoryPath, foldername.ToString());
+                        var ChildDirPath = Path.Combine(directoryPath, foldername);
                         Directory.CreateDirectory(ChildDirPath);
                     }
                 }
 
                 else
                 {
-                    directoryPath = "tenants/tenants_" + request.Identity.TenantId + "/BelteVio/" + selectrequest.Identity.UserId + "/" + foldername.ToString();
+                    directoryPath = "tenants/tenants_" + request.Identity.TenantId + "/BelteVio/" + selectrequest.Identity.UserId + "/" + foldername;
                     if (!Directory.Exists(directoryPath))
                     {
                         Directory.CreateDirectory(directoryPath);

@@ -69,15 +69,14 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
 
                 IDictionary<string, dynamic> objDict = obj;
                 List<Files.Requests.ShareUsers> l_shareUsers = new List<Files.Requests.ShareUsers>();
-                Files.Requests.ShareUsers shareUsers = new Files.Requests.ShareUsers();
+                Files.Requests.ShareUsers shareUsers;
                 var docParameters = objDict["DocParameters"];
                 List<DocParameter> requestParameters = docParameters;
                 var RequestObj = objDict["RequestObj"] as IDictionary<string, dynamic>;
 
                 IFileManager manager = DependencyConfig.Resolve<IFileManager>();
-                IIdentityManager identity = DependencyConfig.Resolve<IIdentityManager>();
 
-                var share_fileid = Convert.ToInt64(Convert.ChangeType(RequestObj["share_fileid"].ToString(), typeof(object)).ToString());
+                var share_fileid = Convert.ToInt64(RequestObj["share_fileid"].ToString());
 
 
                 var shareParameters = docParametersList.Find(x => x.DocType == "collaborationcloud_share");
@@ -86,7 +85,7 @@ namespace Collaboration.BelteVio.Providers.ActionProviders
 
                 var permissionId = Convert.ToInt64(((IDictionary<string, object>)shareParameters.Parameters)["permission"]);
 
-                string[] UserIds = Convert.ChangeType(RequestObj["userids"].ToString(), typeof(object)).ToString().Split('|');
+                string[] UserIds = RequestObj["userids"].ToString().Split('|');
 
 
                 if (!string.IsNullOrEmpty(RequestObj["userids"].ToString()))
