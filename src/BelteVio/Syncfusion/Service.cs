@@ -38,8 +38,6 @@ namespace Collaboration.DocumentManager.Hubs
                     ConnectedUsers.Add(new UniDocUserDetails { FileId = FileId, FirstName = FirstName, ConnectionId = id, UnibaseId = UnibaseId, DocumentGroup = DocumentGroup });
                 }
 
-                var item = ConnectedUsers.Where(u => u.ConnectionId == id).FirstOrDefault();
-
                 //Send connected Users
                 userCollaborators = ConnectedUsers.Where(c => c.FileId == FileId).ToList();
             }
@@ -72,13 +70,11 @@ namespace Collaboration.DocumentManager.Hubs
                 hubContext.Clients.Client(user.ConnectionId).SendAsync("filedisconnect", userCollaborators, user.DocumentGroup);
             }
 
-            var onDisconnected = base.OnDisconnectedAsync(stopCalled);
-            return onDisconnected;
+            return base.OnDisconnectedAsync(stopCalled);
         }
 
         public List<UniDocUserDetails> GetUserOnlineStatus(string UnibaseId)
         {
-            var items = ConnectedUsers;
             List<UniDocUserDetails> list;
             lock (ConnectedUsers)
                 list = ConnectedUsers.Where(item => item.UnibaseId == UnibaseId).ToList();
