@@ -258,7 +258,6 @@ namespace Collaboration.BelteVio.Managers
         ModuleName = "folder", UniqueName = "collaboration_folder_getall", MethodName = "getAll", PackageName = "collaboration", ParamName1 = "parentid")]
         public SelectResponse<FolderItems> GetAll(SelectRequest selectRequest, long parentid)
 		{
-            var _filemanager = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
             SelectResponse<List<Folder>> folders = GetFolders(selectRequest, parentid);
             SelectResponse<List<Files.Infos.File>> files = GetFiles(selectRequest, parentid);
 
@@ -317,37 +316,37 @@ namespace Collaboration.BelteVio.Managers
         public string GetFolderHierarchy(SelectRequest request, long folderid)
         {
             SelectResponse<List<Folder>> response = new SelectResponse<List<Folder>>();
-            List<Folder> filelist = new List<Folder>();
-            var filedata = GetFolder(request, folderid);
+            List<Folder> folderlist = new List<Folder>();
+            var folderdata = GetFolder(request, folderid);
             
-          string filepath = "";
-            if (filedata.Result!=null)
+          string folderpath = "";
+            if (folderdata.Result!=null)
             {
-                filelist.Add(filedata.Result);
-                long idtemp = filedata.Result.ParentId;
-                while(idtemp !=0)
+                folderlist.Add(folderdata.Result);
+                long parentid = folderdata.Result.ParentId;
+                while(parentid !=0)
                 {
-                    var filedatatemp = GetFolder(request, idtemp);
-                    if(filedatatemp.Result!=null)
+                    var parentfolder = GetFolder(request, parentid);
+                    if(parentfolder.Result!=null)
                     {
-                        idtemp = filedatatemp.Result.ParentId;
-                        filelist.Add(filedatatemp.Result);
+                        parentid = parentfolder.Result.ParentId;
+                        folderlist.Add(parentfolder.Result);
 
                     }
                     else
                     {
-                        idtemp = 0;
+                        parentid = 0;
                     }
                     
                 }
             }
-            filelist.Reverse();
-            response.Result = filelist;
+            folderlist.Reverse();
+            response.Result = folderlist;
             for (int i = 0; i < response.Result.Count; i++)
             {
-                filepath = Path.Combine(filepath, response.Result[i].FolderName);
+                folderpath = Path.Combine(folderpath, response.Result[i].FolderName);
             }
-            return filepath;
+            return folderpath;
 
         }
     
@@ -407,7 +406,6 @@ namespace Collaboration.BelteVio.Managers
                         };
                         req.FolderTitle = req.FolderName;
                         FolderEntity folderEntity = new FolderEntity();
-                        var selectRes = new SelectResponse<Folder>();
                         if (req.FolderId != 0)
                         {
                             folderEntity = _repository.Get<FolderEntity>(selectreq, req.FolderId);
@@ -501,10 +499,10 @@ namespace Collaboration.BelteVio.Managers
 
                 string sourceDirectoryName = entity.FolderPath;
                 var zipname = entity.FolderName + DateTime.Now.ToString("ddMMyyyy-HHmmssfffff") + ".zip";
-                var rp = "tenants/tenants_" + request.Identity.TenantId + " / BelteVio / " + srequest.Identity.UserId + "/Zipfiles";
-                if (!Directory.Exists((rp)))
+                var zipDirectory = "tenants/tenants_" + request.Identity.TenantId + " / BelteVio / " + srequest.Identity.UserId + "/Zipfiles";
+                if (!Directory.Exists((zipDirectory)))
                 {
-                    Directory.CreateDirectory((rp));
+                    Directory.CreateDirectory((zipDirectory));
                 }
                 var path = "tenants/tenants_" + request.Identity.TenantId + " / BelteVio / " + srequest.Identity.UserId + "/Zipfiles/"+zipname;
                 var filepath= Path.Combine(Directory.GetCurrentDirectory(),path);
@@ -531,7 +529,7 @@ namespace Collaboration.BelteVio.Managers
             {
                 Identity = request.Identity
             };
-            var filter = false;
+            var newPriority = false;
             if (file.FileType != "undefined" && (file.FileType != null))
             {
                 if (file.FileType == "file")
@@ -540,14 +538,14 @@ namespace Collaboration.BelteVio.Managers
                     var incomingfile = GetFile(srequest, file.FileId);
                     if (incomingfile.Result != null)
                     {
-                        if (incomingfile.Result.Priority == true) filter = false;
-                        else filter = true;
+                        if (incomingfile.Result.Priority == true) newPriority = false;
+                        else newPriority = true;
                     }
 
-                    file.Priority = filter;
+                    file.Priority = newPriority;
                     file.FolderId = incomingfile.Result.FolderId;
                     file.FileType = incomingfile.Result.FileType;
-                    var response = Save(request, file);
+                    Save(request, file);
                 }
                 if (file.FileType == "folder")
                 {
@@ -555,18 +553,18 @@ namespace Collaboration.BelteVio.Managers
                     var incomingfolder = GetFolder(srequest, file.FileId);
                     if (incomingfolder.Result != null)
                     {
-                        if (incomingfolder.Result.Priority == true) filter = false;
-                        else filter = true;
+                        if (incomingfolder.Result.Priority == true) newPriority = false;
+                        else newPriority = true;
                     }
 
                     Files.Requests.Folder folder = new Files.Requests.Folder()
                     {
                         FolderId = file.FileId,
-                        Priority = filter
+                        Priority = newPriority
 
 
                     };
-                    var response = SaveFolder(request, folder);
+                    SaveFolder(request, folder);
                 }
             }
             else
@@ -575,7 +573,7 @@ namespace Collaboration.BelteVio.Managers
                ("417", "FileType not Specified");
             }
 
-            return ActionResponse.CreateSuccessResponse("success",filter);
+            return ActionResponse.CreateSuccessResponse("success",newPriority);
 
         }
 
@@ -590,7 +588,7 @@ namespace Collaboration.BelteVio.Managers
                 FolderId = folderid
 
             };
-           var response= Save(request, file);
+           Save(request, file);
             return ActionResponse.CreateSuccessResponse
                  ("File Moved Successfully");
 
@@ -635,18 +633,18 @@ namespace Collaboration.BelteVio.Managers
             var identity = request.Identity;
             var tenantid = request.Identity.TenantId;
             identity.TenantId = 0;
-            var request1 = new ActionRequest()
+            var shareRequest = new ActionRequest()
             {
                 Identity = identity
             };
             if (req != null)
             {
-                using (var tran = request1.BeginTransaction())
+                using (var tran = shareRequest.BeginTransaction())
 
                 {
                     try
                     {
-                        var selectreq = new SelectRequest(request1.Transaction)
+                        var selectreq = new SelectRequest(shareRequest.Transaction)
                         {
                             Identity = identity
                         };
@@ -676,7 +674,7 @@ namespace Collaboration.BelteVio.Managers
                         filesEntity.SourceFileId = req.SourcefileId;
                         filesEntity.InstalledAppId = req.InstalledAppId;
                        
-                        ActionResponse<FileShareEntity> entityRes = _repository.Save<FileShareEntity>(request1, filesEntity);
+                        ActionResponse<FileShareEntity> entityRes = _repository.Save<FileShareEntity>(shareRequest, filesEntity);
                         filesEntity = entityRes.Result;
                         List<ShareUsers> users = new List<ShareUsers>(); 
                         if (filesEntity != null)
@@ -686,7 +684,7 @@ namespace Collaboration.BelteVio.Managers
                                 foreach (Files.Requests.ShareUsers item in req.ShareUsers)
                                 {
                                     item.ShareId = filesEntity.__Id;
-                                    ActionResponse<ShareUsers> share = SaveShareUsers(request1, item);
+                                    ActionResponse<ShareUsers> share = SaveShareUsers(shareRequest, item);
                                     if (share.Result != null)
                                     {
                                         users.Add(share.Result);
@@ -708,12 +706,12 @@ namespace Collaboration.BelteVio.Managers
 
                         
                         if (tran.StartedLocal)
-                           request1.CommitTransaction();
+                           shareRequest.CommitTransaction();
                     }
                     catch (Exception exception)
                     {
                         if (tran.StartedLocal)
-                            request1.RollbackTransaction();
+                            shareRequest.RollbackTransaction();
                         request.Identity.TenantId = tenantid;
                         return ActionResponse<FileShare>.CreateErrorResponse("417", exception.Message);
                     }
@@ -852,7 +850,6 @@ namespace Collaboration.BelteVio.Managers
             SelectResponse<string> selectResponse = new SelectResponse<string>();
             string url = "";
             string documentgroup = "";
-            string baseurl = ConfigurationRegistry.Configuration["currenturl"];
 
             if (type=="file")
             {
@@ -880,8 +877,7 @@ namespace Collaboration.BelteVio.Managers
         public string getFileUrl()
         {
             var url = new string(Enumerable.Repeat("ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789", 40).Select(s => s[RandomNumberGenerator.GetInt32(s.Length)]).ToArray());
-            string baseurl = ConfigurationRegistry.Configuration["currenturl"];
-         
+
             return url;
         }
 
@@ -898,14 +894,12 @@ namespace Collaboration.BelteVio.Managers
         ModuleName = "files", UniqueName = "unibase_collaboration_forms_getdocumentfile", MethodName = "getdocumentfile", PackageName = "collaboration", ParamName1 = "id")]
         public SelectResponse<Files.Infos.File> GetDocumentFile(SelectRequest srequest, string url)
         {
-            var _filemanager = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
-
             var response = GetFileByUrl(srequest, url.ToString());
             var file = GetFile(srequest, response.Result.FileId);
-            var NewUploadReq = response.Result.Priority;
+            var priority = response.Result.Priority;
 
             var Versioninfo = GetVersionDetails(srequest, response.Result.FileId);
-            var VersionReq = Versioninfo.Result.NewUpload;
+            var newUpload = Versioninfo.Result.NewUpload;
             var lastedittime = Versioninfo.Result.Lastedittime;
             var LastUpdateName = Versioninfo.Result.LastUpdatedByName;
             var timeperiod = Versioninfo.Result.TimePeriod;
@@ -913,11 +907,11 @@ namespace Collaboration.BelteVio.Managers
             var DocumentGroup = file.Result.DocumentGroup;
             var fileId = response.Result.FileId;
             var FilePath = response.Result.FilePath;
-            var filepath1 = Path.Combine(Directory.GetCurrentDirectory(), FilePath);
+            var fullFilePath = Path.Combine(Directory.GetCurrentDirectory(), FilePath);
             var Title = file.Result.FileTitle;
             Files.Infos.File fileobj = new Files.Infos.File () { FileName = response.Result.FileTitle, FileType = response.Result.FileType,
-                FilePath = filepath1, DocumentGroup= DocumentGroup, FileId= fileId,FileTitle= Title,LastUpdateTime= lastedittime,
-                LastUpdateByName=LastUpdateName,TimePeriod= timeperiod, Priority = NewUploadReq, NewUpload = VersionReq };
+                FilePath = fullFilePath, DocumentGroup= DocumentGroup, FileId= fileId,FileTitle= Title,LastUpdateTime= lastedittime,
+                LastUpdateByName=LastUpdateName,TimePeriod= timeperiod, Priority = priority, NewUpload = newUpload };
             var selectRes = new SelectResponse<Files.Infos.File> { Result = fileobj };
             return selectRes;
         }
@@ -1004,8 +998,8 @@ namespace Collaboration.BelteVio.Managers
              List<Sheet> sheetarr = data.Workbook.Sheets.Select(x => x).ToList();
 
             data.Workbook.Sheets = new List<Sheet>();
-            string workbookcompressed = JsonConvert.SerializeObject(data.Workbook);
-           var workbookCompressed= _filemanager.Compress(workbookcompressed);
+            string workbookjson = JsonConvert.SerializeObject(data.Workbook);
+           var workbookCompressed= _filemanager.Compress(workbookjson);
             File.WriteAllText(chunkfilepath+"\\metadata.txt", workbookCompressed);
             string jsonarr = string.Empty;
             
@@ -1018,7 +1012,7 @@ namespace Collaboration.BelteVio.Managers
                List<Column> colarr = sheetarr[i].Columns.ToList();
 
                 sheetarr[i].Rows = new List<Syncfusion.EJ2.Spreadsheet.Row>();
-                string sheetcompressed = JsonConvert.SerializeObject(sheetarr[i]);
+                string sheetjson = JsonConvert.SerializeObject(sheetarr[i]);
                 var chunkpath = chunkfilepath+"\\sheet[" + i + "]";
              var directorypath = Path.GetFullPath(chunkpath);
                 if (!Directory.Exists(directorypath))
@@ -1026,8 +1020,8 @@ namespace Collaboration.BelteVio.Managers
                     Directory.CreateDirectory(directorypath);
                 }
 
-                var sheetCompressed = _filemanager.Compress(sheetcompressed);
-                File.WriteAllText(chunkpath+"\\sheetmetadata.txt", sheetcompressed);
+                var sheetCompressed = _filemanager.Compress(sheetjson);
+                File.WriteAllText(chunkpath+"\\sheetmetadata.txt", sheetjson);
                 for (int j = 0; j < rowarr.Count; j++)
                 {
                     var total = rowarr.Count - j;
@@ -1066,8 +1060,6 @@ namespace Collaboration.BelteVio.Managers
             var VersionId = fileresponse.Result.versionfileid;
 
              var response = VersionInfo(new SelectRequest(srequest.Transaction) { Identity = srequest.Identity }, VersionId);
-
-            List<Syncfusion.EJ2.Spreadsheet.Cell> DocumentChanges = new List<Syncfusion.EJ2.Spreadsheet.Cell>();
 
             int difference = 0;
             string period = string.Empty;
@@ -1182,7 +1174,7 @@ namespace Collaboration.BelteVio.Managers
                             NewDocumentsBase64 newDocumentsBase64 = new NewDocumentsBase64();
                             List<Unibase.Platform.Files.Requests.File> filelist = new List<Unibase.Platform.Files.Requests.File>();
                             Unibase.Platform.Files.Requests.File file = new Unibase.Platform.Files.Requests.File();
-                            Unibase.Platform.Files.Requests.File file1 = new Unibase.Platform.Files.Requests.File()
+                            Unibase.Platform.Files.Requests.File newFile = new Unibase.Platform.Files.Requests.File()
                             {
                                 FileName = Guid.NewGuid().ToString(),
                                 FileData = newDocumentsBase64.SpreadSheet,
@@ -1190,8 +1182,8 @@ namespace Collaboration.BelteVio.Managers
                                 FileTitle = "Untitled Spreadsheet"
                             };
                             filelist.Add(file);
-                            filelist.Add(file1);
-                            var folderId = _filemanager.SaveFileControlData(request, filelist, false, file1.FileName, 0);
+                            filelist.Add(newFile);
+                            var folderId = _filemanager.SaveFileControlData(request, filelist, false, newFile.FileName, 0);
 
                             var documentfiles = _filemanager.GetDocumentFiles(srequest, folderId);
 
@@ -1206,9 +1198,8 @@ namespace Collaboration.BelteVio.Managers
                         var txtfilepath = response.Result.TxtFilePath;
                         var txtdata = File.ReadAllText(txtfilepath);
                         var txtdatadecompressed = _filemanager.Decompress(txtdata);
-                        var serialized_data = JsonConvert.DeserializeObject<SpreadSheetWorkBook>(txtdatadecompressed);
-                        var autosavereq = ReqArray;
-                        saveWorkbook(serialized_data, txtfilepath, autosavereq, _filemanager);
+                        var workbookData = JsonConvert.DeserializeObject<SpreadSheetWorkBook>(txtdatadecompressed);
+                        saveWorkbook(workbookData, txtfilepath, ReqArray, _filemanager);
                     }
 
                     DocumentVersions documentVersions = new DocumentVersions();
@@ -1217,10 +1208,10 @@ namespace Collaboration.BelteVio.Managers
                     documentVersions.LastUpdateBy = request.Identity.UserId;
                     documentVersions.LastUpdatedByName = request.Identity.Name;
                     documentVersions.ChangedCellData = System.Text.Json.JsonSerializer.Serialize(data.ChangedValues).ToString();
-                    var verionId = 0L;
+                    var versionId = 0L;
                     try
                     {
-                        verionId = Versions(request, documentVersions);
+                        versionId = Versions(request, documentVersions);
                     }
                     catch(Exception)
                     {
@@ -1228,11 +1219,11 @@ namespace Collaboration.BelteVio.Managers
                     }
                     Files.Requests.File fileReq = new Files.Requests.File();
                     fileReq.FileId = data.FileID;
-                    fileReq.versionfileid = verionId;
+                    fileReq.versionfileid = versionId;
                     fileReq.Priority = priority;
                     fileReq.FileTitle = incomingfilename;
 
-                    ActionResponse<Files.Infos.File> save_response = Save(request, fileReq);
+                    Save(request, fileReq);
                     if (tran.StartedLocal)
                         request.CommitTransaction();
                     if (isNewFile)
@@ -1404,9 +1395,9 @@ namespace Collaboration.BelteVio.Managers
                     }
                     if (data[0].AutoSaveType == "conditionalFormat")
                     {
-                        List<Syncfusion.EJ2.Spreadsheet.ConditionalFormat> rows = JsonConvert.DeserializeObject<List<Syncfusion.EJ2.Spreadsheet.ConditionalFormat>>(data[0].ChangedValues[0].ConditionalFormat.ToString());
+                        List<Syncfusion.EJ2.Spreadsheet.ConditionalFormat> conditionalFormats = JsonConvert.DeserializeObject<List<Syncfusion.EJ2.Spreadsheet.ConditionalFormat>>(data[0].ChangedValues[0].ConditionalFormat.ToString());
 
-                        wb.Workbook.Sheets[data[0].SheetIndex].ConditionalFormats = rows;
+                        wb.Workbook.Sheets[data[0].SheetIndex].ConditionalFormats = conditionalFormats;
                     }
                     if (data[0].AutoSaveType == "replaceAll")
                     {
@@ -1417,14 +1408,14 @@ namespace Collaboration.BelteVio.Managers
                     }
                     if (data[0].AutoSaveType == "sheets")
                     {
-                        List<Syncfusion.EJ2.Spreadsheet.Sheet> flitereddata = JsonConvert.DeserializeObject<List<Syncfusion.EJ2.Spreadsheet.Sheet>>(data[0].Sheets.ToString());
-                        wb.Workbook.Sheets = flitereddata;
+                        List<Syncfusion.EJ2.Spreadsheet.Sheet> sheets = JsonConvert.DeserializeObject<List<Syncfusion.EJ2.Spreadsheet.Sheet>>(data[0].Sheets.ToString());
+                        wb.Workbook.Sheets = sheets;
 
                     }
                     if (data[0].AutoSaveType == "workbook")
                     {
-                        Syncfusion.EJ2.Spreadsheet.Spreadsheet wbk = JsonConvert.DeserializeObject<Syncfusion.EJ2.Spreadsheet.Spreadsheet>(data[0].workbook.ToString());
-                        wb.Workbook = wbk;
+                        Syncfusion.EJ2.Spreadsheet.Spreadsheet workbook = JsonConvert.DeserializeObject<Syncfusion.EJ2.Spreadsheet.Spreadsheet>(data[0].workbook.ToString());
+                        wb.Workbook = workbook;
 
                     }
                     if (data[0].AutoSaveType == "insertsheet")
@@ -1463,7 +1454,7 @@ namespace Collaboration.BelteVio.Managers
                     }
                     if (data[0].AutoSaveType == "colResize")
                     {
-                        Syncfusion.EJ2.Spreadsheet.Column columns = JsonConvert.DeserializeObject<Syncfusion.EJ2.Spreadsheet.Column>(data[0].Column.ToString());
+                        Syncfusion.EJ2.Spreadsheet.Column column = JsonConvert.DeserializeObject<Syncfusion.EJ2.Spreadsheet.Column>(data[0].Column.ToString());
                         if (!(wb.Workbook.Sheets[data[0].SheetIndex].Columns.Count != 0 && wb.Workbook.Sheets[data[0].SheetIndex].Columns.Count > data[0].resizeIndex) || wb.Workbook.Sheets[data[0].SheetIndex].Columns[data[0].resizeIndex] == null)
                         {
                             for (var i = wb.Workbook.Sheets[data[0].SheetIndex].Columns.Count; i <= data[0].resizeIndex; i++)
@@ -1475,7 +1466,7 @@ namespace Collaboration.BelteVio.Managers
 
                         }
 
-                        wb.Workbook.Sheets[data[0].SheetIndex].Columns[data[0].resizeIndex] = columns;
+                        wb.Workbook.Sheets[data[0].SheetIndex].Columns[data[0].resizeIndex] = column;
 
                     }
                     if (data[0].AutoSaveType == "rowResize")
@@ -1507,8 +1498,7 @@ namespace Collaboration.BelteVio.Managers
 
                     ReqArray.RemoveAt(0);
                 }
-                var autosavereq = ReqArray;
-                saveWorkbook(wb, txtfilepath, autosavereq, _filemanager);
+                saveWorkbook(wb, txtfilepath, ReqArray, _filemanager);
 
             }
             else
@@ -1544,10 +1534,10 @@ namespace Collaboration.BelteVio.Managers
            
             var txtdata = File.ReadAllText(txtfilepath);
             var txtdatadecompressed = _filemanager.Decompress(txtdata);
-            var serialized_data = JsonConvert.DeserializeObject<SpreadSheetWorkBook>(txtdatadecompressed);
+            var workbookData = JsonConvert.DeserializeObject<SpreadSheetWorkBook>(txtdatadecompressed);
             Sheet newsheet = JsonConvert.DeserializeObject<Sheet>(jsondata);
-            serialized_data.Workbook.Sheets.Add(new Sheet());
-            List<string> sheetnames = serialized_data.Workbook.Sheets.Select(x => x.Name).ToList();
+            workbookData.Workbook.Sheets.Add(new Sheet());
+            List<string> sheetnames = workbookData.Workbook.Sheets.Select(x => x.Name).ToList();
             if (sheetnames.Contains("Copy of "+ newsheet.Name))
             {
                 var count = 0;
@@ -1562,15 +1552,15 @@ namespace Collaboration.BelteVio.Managers
 
             }
             else newsheet.Name = "Copy of " + newsheet.Name;
-            serialized_data.Workbook.Sheets[serialized_data.Workbook.Sheets.Count - 1] = newsheet;
+            workbookData.Workbook.Sheets[workbookData.Workbook.Sheets.Count - 1] = newsheet;
          
-            string json1 = JsonConvert.SerializeObject(serialized_data, Formatting.None,
+            string workbookjson = JsonConvert.SerializeObject(workbookData, Formatting.None,
                                    new JsonSerializerSettings
                                    {
                                        DefaultValueHandling = DefaultValueHandling.Ignore,
                                    });
 
-            var workbookcompressed = _filemanager.Compress(json1);
+            var workbookcompressed = _filemanager.Compress(workbookjson);
             File.WriteAllText(txtfilepath, workbookcompressed);
             return ActionResponse.CreateSuccessResponse
                 ("Sheet has been sucessfully inserted into " + docfileresponse.Result.FileTitle);
@@ -1591,12 +1581,12 @@ namespace Collaboration.BelteVio.Managers
             var filename = fileresponse.Result.FileName;
             var filepath = fileresponse.Result.FilePath;
             var filetype = fileresponse.Result.FileType;
-            var formatType = 0;
-            if (filetype == "Docx") formatType = 1;
-            if (filetype == "Rtf") formatType = 2;
-            if (filetype == "Txt") formatType = 3;
-            if (filetype == "WordML") formatType = 4;
-            if (filetype == "Html") formatType = 5;
+            var formatType = FormatType.Doc;
+            if (filetype == "Docx") formatType = FormatType.Docx;
+            if (filetype == "Rtf") formatType = FormatType.Rtf;
+            if (filetype == "Txt") formatType = FormatType.Txt;
+            if (filetype == "WordML") formatType = FormatType.WordML;
+            if (filetype == "Html") formatType = FormatType.Html;
 
            
             DocumentExport exportPath = new DocumentExport()
@@ -1604,7 +1594,7 @@ namespace Collaboration.BelteVio.Managers
                 Content = data.Content,
                 DocumentFileName = filename,
                 FilePath = filepath,
-                SaveTypeId = (Syncfusion.EJ2.DocumentEditor.FormatType)formatType
+                SaveTypeId = formatType
 
             };
             DocHelper.ExportSFDT(exportPath);
@@ -1629,28 +1619,28 @@ namespace Collaboration.BelteVio.Managers
                     var _filemanager = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
                     var docfileresponse = _filemanager.GetDocumentFileByIdOrSourceId(srequest, data.Id);
                     var DocumentFileId = docfileresponse.Result.DocumentFileId;
-                    var filerequest = new Unibase.Platform.Files.Requests.DocumentFile();
+                    var documentFileRequest = new Unibase.Platform.Files.Requests.DocumentFile();
                     if (data != null)
                     {
 
-                        filerequest.FileTitle = data.Title;
-                        filerequest.DocumentFileId = DocumentFileId;
+                        documentFileRequest.FileTitle = data.Title;
+                        documentFileRequest.DocumentFileId = DocumentFileId;
 
                     }
-                    var filerequest1 = new Files.Requests.File() { FileId = data.Id, FileTitle = data.Title };
-                    var response1 = _filemanager.SaveDocumentFile(request,filerequest);
-                    var response2 = Save(request, filerequest1);
-                    if (response2.Errors != null) { return ActionResponse.CreateErrorResponse("417", response2.Errors); }
+                    var fileRequest = new Files.Requests.File() { FileId = data.Id, FileTitle = data.Title };
+                    _filemanager.SaveDocumentFile(request,documentFileRequest);
+                    var saveResponse = Save(request, fileRequest);
+                    if (saveResponse.Errors != null) { return ActionResponse.CreateErrorResponse("417", saveResponse.Errors); }
 
                     return ActionResponse.CreateSuccessResponse
                  ("SuccessFully Renamed File Title");
                 }
                 else
                 {
-                    var filerequest1 = new Files.Requests.Folder();
-                    filerequest1.FolderId = data.Id;
-                    filerequest1.FolderName = data.Title;
-                    var response2 = SaveFolder(request, filerequest1);
+                    var folderRequest = new Files.Requests.Folder();
+                    folderRequest.FolderId = data.Id;
+                    folderRequest.FolderName = data.Title;
+                    SaveFolder(request, folderRequest);
 
                     return ActionResponse.CreateSuccessResponse
                  ("SuccessFully Renamed File Title");
@@ -1676,7 +1666,6 @@ namespace Collaboration.BelteVio.Managers
             {
                 Identity = request.Identity
             };
-            SelectResponse<object> responsetest = new SelectResponse<object>();
             var _filemanager = DependencyConfig.Resolve<Unibase.Platform.Files.Managers.IFileManager>();
             var response = _filemanager.GetDocumentFileByIdOrSourceId(srequest, data.FileID);
 
@@ -1684,21 +1673,21 @@ namespace Collaboration.BelteVio.Managers
             var fileresponse = GetFile(srequest, data.FileID);
 
             var filetype = response.Result.DocumentTypeName;
-            var SaveTypeId = 0;
+            var SaveTypeId = SaveType.Xlsx;
             if (data.SaveTypeID == 0)
             {
-                if (filetype == "Xls") SaveTypeId = 1;
-                if (filetype == "Csv") SaveTypeId = 2;
-                if (filetype == "Pdf") SaveTypeId = 3;
+                if (filetype == "Xls") SaveTypeId = SaveType.Xls;
+                if (filetype == "Csv") SaveTypeId = SaveType.Csv;
+                if (filetype == "Pdf") SaveTypeId = SaveType.Pdf;
             }
             else
             {
-                SaveTypeId = data.SaveTypeID;
+                SaveTypeId = (SaveType)data.SaveTypeID;
             }
 
             var title = fileresponse.Result.FileTitle;
             var filepath = response.Result.TxtFilePath;
-            var rethtmlfilepath = response.Result.DocumentFilePath;
+            var documentfilepath = response.Result.DocumentFilePath;
             var doesExists = File.Exists(filepath);
             string json = string.Empty;
             if (doesExists)
@@ -1708,7 +1697,7 @@ namespace Collaboration.BelteVio.Managers
             }
             else
             {
-                json = SheetHelper.ToJson(rethtmlfilepath);
+                json = SheetHelper.ToJson(documentfilepath);
             }
 
             json = json.Replace(@"{""Workbook"":", "");
@@ -1717,7 +1706,7 @@ namespace Collaboration.BelteVio.Managers
             SaveSettings settings = new SaveSettings
             {
                 JSONData =json,
-                SaveType= (global::Syncfusion.EJ2.Spreadsheet.SaveType)SaveTypeId,
+                SaveType= SaveTypeId,
                 FileName= title,
                 SaveUrl=""
             };
@@ -1738,13 +1727,13 @@ namespace Collaboration.BelteVio.Managers
             {
 
                 result = directoryPath + title + ".ods";
-                Stream odsstream = SheetHelper.Toods(result,  settings );
+                SheetHelper.Toods(result,  settings );
 
             }
             else
             {
                 var fileStreamResult=  SheetHelper.Save(settings);
-               var stram= SheetHelper.FileStream(xlsxFilePath, fileStreamResult.FileStream);
+               SheetHelper.FileStream(xlsxFilePath, fileStreamResult.FileStream);
 
             }
 
@@ -1769,12 +1758,8 @@ namespace Collaboration.BelteVio.Managers
 
             var title = response.Result.FileTitle;
             var documentfilepath = response.Result.DocumentFilePath;
-            var documentgroup = response.Result.DocumentGroup;
-            string FilePath = "";
         
                 var directoryPath = "tenants/" + request.Identity.TenantId + "/temp/" + Guid.NewGuid().ToString() + "/";
-
-                FilePath = directoryPath + title;
 
                 var directorypath = Path.GetFullPath(directoryPath);
                 if (!Directory.Exists(directorypath))
@@ -1785,7 +1770,7 @@ namespace Collaboration.BelteVio.Managers
                 string result = Path.Combine(directorypath,title + "." + Syncfusion.EJ2.Spreadsheet.SaveType.Pdf.ToString());
                 
              var stream= DocHelper.ConvertDocumentToPDf(documentfilepath);
-           var url=  DocHelper.CreateTempFile(stream,result);
+           DocHelper.CreateTempFile(stream,result);
             return new ActionResponse<string>
             {
                 Result = result
@@ -1803,12 +1788,6 @@ namespace Collaboration.BelteVio.Managers
 
 
             SelectResponse<Unibase.Platform.Files.Infos.DocumentFile> response = _filemanager.GetDocumentFile(srequest, ID);
-
-            var title = response.Result.FileTitle;
-            var filepath = response.Result.TxtFilePath;
-            var rethtmlfilepath = response.Result.DocumentFilePath;
-            
-            var doesExists = File.Exists(filepath);
 
             SpreadSheet spreadSheet = new SpreadSheet()
             { 
@@ -1915,13 +1894,13 @@ namespace Collaboration.BelteVio.Managers
 
             if (!string.IsNullOrEmpty(data.FileData))
             {
-                byte[] imgBytes = System.Convert.FromBase64String(data.FileData);
-                System.IO.File.WriteAllBytes((xfilepath), imgBytes);
+                byte[] bytes = System.Convert.FromBase64String(data.FileData);
+                System.IO.File.WriteAllBytes((xfilepath), bytes);
             }
 
             var json = SheetHelper.ToJson(xfilepath);
-            string json1 = _filemanager.Compress(json);
-            File.WriteAllText(path, json1);
+            string compressed = _filemanager.Compress(json);
+            File.WriteAllText(path, compressed);
             System.IO.File.Delete((xfilepath));
             Directory.Delete((directorypath), true);
 
@@ -1939,10 +1918,7 @@ namespace Collaboration.BelteVio.Managers
             {
                 Identity = request.Identity
             };
-            var xfilepath = "";
             var directoryPath = "tenants/"+ request.Identity.TenantId + "/temp/" + Guid.NewGuid().ToString() + "/";
-
-            xfilepath = directoryPath + data.FileName;
 
                 var directorypath = Path.GetFullPath(directoryPath);
                 if (!Directory.Exists(directorypath))
@@ -1953,7 +1929,7 @@ namespace Collaboration.BelteVio.Managers
 
                 var fullpath = Path.Combine(directorypath, data.FileName + "." + data.FileType);
 
-                StreamContent streamContent = SheetHelper.Base64ToStream(data.FileData, fullpath);
+                SheetHelper.Base64ToStream(data.FileData, fullpath);
 
                 var json = SheetHelper.ToJson(fullpath);
                 SelectResponse<string> selectResponse = new SelectResponse<string>
