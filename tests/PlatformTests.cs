@@ -180,7 +180,7 @@ namespace BelteVio.Tests
             long copy = files.CopySpreadsheet(Module.Action(), new SpreadSheet { FileID = id, FileName = Module.Unique("copy") }).Result;
             Assert.Equal("old", (string)Json(copy)["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][0]["Value"]);
 
-            string copyUrl = files.CopyFIle(Module.Action(), new SpreadSheet { FileID = id, FileTitle = Module.Unique("duplicate") }).Result;
+            string copyUrl = files.CopyFile(Module.Action(), new SpreadSheet { FileID = id, FileTitle = Module.Unique("duplicate") }).Result;
             Assert.Equal("replaced", (string)Json(files.GetFileByUrl(Module.Select(), copyUrl).Result.FileId)["Workbook"]["Sheets"][0]["Rows"][0]["Cells"][0]["Value"]);
 
             files.RestoreJsonDataToFileData(Module.Action(), id);

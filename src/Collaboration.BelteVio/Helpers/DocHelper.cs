@@ -130,7 +130,7 @@ namespace Collaboration.BelteVio.Helpers
         }
 
 
-        public static MemoryStream ConvertDocumentToPDf(string filepath)
+        public static MemoryStream ConvertDocumentToPdf(string filepath)
         {
             FileStream filestream = null;
             Syncfusion.Pdf.PdfDocument pdfDoc = null;

@@ -177,7 +177,7 @@ namespace Collaboration.BelteVio.Helpers
             return result;
         }
 
-        public static Stream Toods(string filepath, SaveSettings saveSettings)
+        public static Stream ToOds(string filepath, SaveSettings saveSettings)
         {
             FileStream filestream = null;
             IWorkbook workbook = null;

@@ -1727,7 +1727,7 @@ namespace Collaboration.BelteVio.Managers
             {
 
                 result = directoryPath + title + ".ods";
-                SheetHelper.Toods(result,  settings );
+                SheetHelper.ToOds(result,  settings );
 
             }
             else
@@ -1769,7 +1769,7 @@ namespace Collaboration.BelteVio.Managers
 
                 string result = Path.Combine(directorypath,title + "." + Syncfusion.EJ2.Spreadsheet.SaveType.Pdf.ToString());
                 
-             var stream= DocHelper.ConvertDocumentToPDf(documentfilepath);
+             var stream= DocHelper.ConvertDocumentToPdf(documentfilepath);
            DocHelper.CreateTempFile(stream,result);
             return new ActionResponse<string>
             {
@@ -1999,7 +1999,7 @@ namespace Collaboration.BelteVio.Managers
 
         [ActionMethod(ApiName = "copyfile", AppName = "beltevio", Description = "copyfile",
         ModuleName = "files", UniqueName = "unibase_collaboration_documents_copyfile", MethodName = "copyfile", PackageName = "collaboration")]
-        public ActionResponse<string> CopyFIle(ActionRequest request, SpreadSheet data)
+        public ActionResponse<string> CopyFile(ActionRequest request, SpreadSheet data)
         {
             using (var tran = request.BeginTransaction())
             {
